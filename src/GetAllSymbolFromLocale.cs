@@ -1,0 +1,33 @@
+using UnityEngine;
+
+/// <summary>
+/// Logs every distinct character of the active language's TEXT strings once, in first-seen order.
+/// </summary>
+public class GetAllSymbolFromLocale : MonoBehaviour {
+    public string locale;
+    private string res = string.Empty;
+	// Use this for initialization
+	void Start () {
+        // Wipes all saved PlayerPrefs on the device, including stored settings.
+        PlayerPrefs.DeleteAll();
+        foreach (string curKey in Localization.activeLanguage.strings.Keys)
+        {
+            Localization.LocalString value = Localization.activeLanguage.strings[curKey];
+            if (value.type == Localization.LocalString.StringType.TEXT)
+            {
+                string txt = value.text;
+                if (!string.IsNullOrEmpty(txt))
+                {
+                    foreach (var item in txt.ToCharArray())
+                    {
+                        if (res.IndexOf(item) == -1)
+                        {
+                            res += item;
+                        }
+                    }
+                }
+            }
+        }
+        Debug.Log(res);
+	}	
+}
