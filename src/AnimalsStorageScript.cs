@@ -15,7 +15,8 @@ public class AnimalBase : MonoBehaviour
 		Wood,
 		Farm,
 		Tropic,
-		Polar
+		Polar,
+		Christmas
 	}
 
 	public enum FoodENum

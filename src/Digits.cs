@@ -7,7 +7,6 @@ using pumpkin.events;
 using System;
 using pumpkin.geom;
 using pumpkin.text;
-using Rect = pumpkin.geom.Rect;
 
 public class Digits : GameSceneBase
 {

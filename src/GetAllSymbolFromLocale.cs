@@ -13,7 +13,7 @@ public class GetAllSymbolFromLocale : MonoBehaviour {
         foreach (string curKey in Localization.activeLanguage.strings.Keys)
         {
             Localization.LocalString value = Localization.activeLanguage.strings[curKey];
-            if (value.type == Localization.LocalString.StringType.TEXT)
+            if (value.type == Localization.LocalStringType.text)
             {
                 string txt = value.text;
                 if (!string.IsNullOrEmpty(txt))

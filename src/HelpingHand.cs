@@ -33,7 +33,7 @@ using pumpkin.events;
 		MovieClip _hand;
 		float _startDelay;
 
-		public HelpingHand(HelpingHandCallback callBack, Vector2 startPosition, Layer targetLayer, MovieClip helpingObject, float startDelay = 1f)
+		public HelpingHand(HelpingHandCallback callBack, Vector2 startPosition, Layer targetLayer, MovieClip helpingObject = null, float startDelay = 1f)
 		{
 			_states = new List<State>();
 			_hand = GetHand();

@@ -25,7 +25,7 @@ public static class Localization
 		public string id;
 
 		[XmlAttribute(AttributeName = "ml")]
-		public bool? ml;
+		public string ml;
 
 		[XmlText]
 		public string text;

@@ -51,7 +51,7 @@ public class MCTransform
 
     private float _currentTime;
 
-    public MCTransform(MovieClip mc, MCTransformType type, float intervalOrSpeed, IntervalType intervType, TransformCallBack callBack)
+    public MCTransform(MovieClip mc, MCTransformType type, float intervalOrSpeed, IntervalType intervType = IntervalType.Timer, TransformCallBack callBack = null)
     {
         _transMc = mc;
         _type = type;
@@ -254,7 +254,7 @@ public class MCTransform
     /// <summary>
     /// Targets play in the order added. A null delay moves on at once.
     /// </summary>
-    public void AddTarget(float target, float? delay)
+    public void AddTarget(float target, float? delay = null)
     {
         if (_targets == null)
         {

@@ -692,7 +692,7 @@ public class Memory : GameSceneBase
             {
                 // The gap between cards is a quarter of the card's size on screen, so it grows and
                 // shrinks with the scale.
-                float gap = GetSizeOnScreen().x / 4;
+                float gap = this.GetSizeOnScreen().x / 4;
                 return gap;
             }
         }
@@ -701,7 +701,7 @@ public class Memory : GameSceneBase
         {
             get
             {
-                float gap = GetSizeOnScreen().y / 4;
+                float gap = this.GetSizeOnScreen().y / 4;
                 return gap;
             }
         }

@@ -1,0 +1,4 @@
+/// <summary>
+/// Short name for GameReferences' statics.
+/// </summary>
+public class R : GameReferences {}

@@ -1,0 +1,9 @@
+public class SoundType
+{
+	public enum SoundTypes
+	{
+		Sound,
+		Voice,
+		Music
+	}
+}

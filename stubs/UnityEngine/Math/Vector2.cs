@@ -1,0 +1,56 @@
+// Stand-in for the Unity engine: Vector2, a 2D vector with Unity's maths rules.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Vector2 : IEquatable<Vector2>
+	{
+		public float x;
+		public float y;
+
+		public Vector2(float x, float y) { this.x = x; this.y = y; }
+
+		public static Vector2 zero => new Vector2(0f, 0f);
+		public static Vector2 one => new Vector2(1f, 1f);
+		public float sqrMagnitude => x * x + y * y;
+		public float magnitude => (float)Math.Sqrt(x * x + y * y);
+
+		public Vector2 normalized
+		{
+			get { Vector2 v = this; v.Normalize(); return v; }
+		}
+
+		public void Normalize()
+		{
+			float m = magnitude;
+			if (m > 1E-05f) this = this / m; else this = zero;
+		}
+
+		public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
+		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
+		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
+		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
+		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
+		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
+		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
+		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
+		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
+
+		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
+		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
+
+		public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
+		public override bool Equals(object other) => other is Vector2 v && Equals(v);
+		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
+		public override string ToString() => string.Format("({0}, {1})", Fmt.F1(x), Fmt.F1(y));
+	}
+
+	// Number formatting the way Unity prints vectors: one decimal, invariant culture.
+	internal static class Fmt
+	{
+		public static string F1(float f) => f.ToString("F1", System.Globalization.CultureInfo.InvariantCulture);
+		public static string F2(float f) => f.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+		public static string F3(float f) => f.ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
+	}
+}
