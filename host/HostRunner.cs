@@ -84,7 +84,11 @@ public class HostRunner
 					Host.Step();
 					break;
 				case "alert":
-					EtceteraAndroid.AnswerAlert(rest);
+					// the button's text, or its number (1 = first)
+					string[] buttons = EtceteraAndroid.ShownAlert;
+					int n;
+					bool byNumber = buttons != null && int.TryParse(rest, out n) && n >= 1 && n <= buttons.Length;
+					EtceteraAndroid.AnswerAlert(byNumber ? buttons[int.Parse(rest) - 1] : rest);
 					Host.Step();
 					break;
 				case "screen":
@@ -157,7 +161,7 @@ public class HostRunner
 		Frames(2);
 		for(int step = 1; step <= DragSteps; step++)
 		{
-			MoveTo(Vector2.Lerp(from, to, step / (float)DragSteps));
+			MoveTo(from + (to - from) * (step / (float)DragSteps));
 			Host.Step();
 		}
 		Host.SetMouseButton(false);

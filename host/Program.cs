@@ -43,29 +43,68 @@ public static class Program
 		Directory.CreateDirectory(save);
 
 		Host.Reset(save);
-		Host.LogWritten += Console.WriteLine;
+		Host.LogWritten += System.Console.WriteLine;
 		if(width > 0)
 			Host.SetScreen(width, height);
 		Host.LoadScene("Menu");
 		Host.Step();
 
-		HostRunner runner = new HostRunner(Console.WriteLine);
-		bool echo = Console.IsInputRedirected;
+		HostRunner runner = new HostRunner(System.Console.WriteLine);
+		bool echo = System.Console.IsInputRedirected;
 		string line;
-		while(!runner.Stopped && !Host.QuitRequested && (line = Console.In.ReadLine()) != null)
+		bool input = HasInput();
+		while(input && !runner.Stopped && !Host.QuitRequested && (line = System.Console.In.ReadLine()) != null)
 		{
 			if(echo && line.Trim().Length > 0)
-				Console.WriteLine("> " + line.Trim());
+				System.Console.WriteLine("> " + line.Trim());
 			runner.Execute(line);
 		}
 		return 0;
 	}
 
+	// With standard input closed, a pipe the runtime opened for itself takes descriptor 0 and a read would wait
+	// forever: that is no input. Seen on Linux as descriptor 0 sharing its pipe with one this process writes to.
+	static bool HasInput()
+	{
+		string pipe = Link("/proc/self/fd/0");
+		if(pipe == null || !pipe.StartsWith("pipe:"))
+			return true;
+		foreach(string fd in Directory.GetFiles("/proc/self/fd"))
+		{
+			string number = Path.GetFileName(fd);
+			if(number == "0" || Link(fd) != pipe)
+				continue;
+			try
+			{
+				string flags = File.ReadAllText("/proc/self/fdinfo/" + number).Split('\n')[1].Split('\t')[1];
+				if((Convert.ToInt32(flags, 8) & 3) != 0)
+					return false;
+			}
+			catch(Exception)
+			{
+				// closed meanwhile
+			}
+		}
+		return true;
+	}
+
+	static string Link(string path)
+	{
+		try
+		{
+			return new FileInfo(path).LinkTarget;
+		}
+		catch(Exception)
+		{
+			return null; // not Linux, or closed meanwhile
+		}
+	}
+
 	static int Fail(string message)
 	{
 		if(message != null)
-			Console.Error.WriteLine(message);
-		Console.Error.WriteLine(Usage);
+			System.Console.Error.WriteLine(message);
+		System.Console.Error.WriteLine(Usage);
 		return message == null ? 0 : 2;
 	}
 }

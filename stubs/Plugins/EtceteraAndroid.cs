@@ -14,7 +14,7 @@ public static class EtceteraAndroid
 	public static void showProgressDialog(string title, string message)
 	{
 		ShownProgress = message;
-		Debug.Log("Progress: " + title + " | " + message);
+		Debug.Log("Progress: " + (string.IsNullOrEmpty(title) ? "" : title + " | ") + message);
 	}
 
 	public static void hideProgressDialog()

@@ -53,12 +53,12 @@ namespace Stubs.Java
 			return new ScreenSize { x = Screen.width, y = Screen.height };
 		}
 
-		// Sizes in megabytes, as the Java runtime reports them; the heap limit is the memory class.
+		// Sizes in megabytes from this process (used = managed heap, total = working set); the heap limit is the memory class.
 		public static MemoryInfo getMemoryInfo()
 		{
 			float mb = 1024f * 1024f;
 			float used = GC.GetTotalMemory(false) / mb;
-			float total = Math.Max(used, GC.GetGCMemoryInfo().HeapSizeBytes / mb);
+			float total = Math.Max(used, Environment.WorkingSet / mb);
 			return new MemoryInfo { usedSize = used, freeSize = total - used, totalSize = total, maxSize = DeviceSettings.MemoryClass, memoryClass = DeviceSettings.MemoryClass };
 		}
 	}

@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using pumpkin.display;
 using UnityEngine;
 using Xunit;
 
@@ -11,44 +13,109 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Starts the game as the host does, from a fresh save folder and fresh static state, and drives
-	/// it with the host's own commands.
+	/// Starts the game as the host does, from fresh static state, and drives it with the host's own
+	/// commands. A second run on the same save folder is a restart.
 	/// </summary>
 	public class GameRun : IDisposable
 	{
 		public readonly string SaveDir;
 		public readonly HostRunner Runner;
+		public readonly List<string> Output = new List<string>();
 
-		public GameRun(Action<Stubs.DeviceSettings> device = null, string saveDir = null)
+		public GameRun(Action device = null, string saveDir = null, string scene = "Menu", int width = 0, int height = 0)
 		{
 			SaveDir = saveDir ?? Path.Combine(Path.GetTempPath(), "animals-test-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(SaveDir);
 			ResetStatics();
+			if (device != null)
+				device();
+			Host.ContentRoot = ContentRoot;
 			Host.Reset(SaveDir);
-			Runner = new HostRunner();
+			if (width > 0)
+				Host.SetScreen(width, height);
+			Runner = new HostRunner(Output.Add);
+			Host.LoadScene(scene);
+			Host.Step();
 		}
 
 		/// <summary>
-		/// The game keeps its state in statics: every static of the game and its plug-ins goes back
-		/// to its initial value, as in a new process.
+		/// The checkout's folder, wherever the build put the test binary.
+		/// </summary>
+		public static string ContentRoot
+		{
+			get
+			{
+				foreach (AssemblyMetadataAttribute a in typeof(GameRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>())
+				{
+					if (a.Key == "ContentRoot")
+						return a.Value;
+				}
+				return null;
+			}
+		}
+
+		static List<KeyValuePair<FieldInfo, object>> _initial;
+		static HashSet<FieldInfo> _emptyAtStart = new HashSet<FieldInfo>();
+
+		/// <summary>
+		/// Every static of the game and its plug-ins goes back to the value it had before the first
+		/// run, as in a new process; collections that started empty are emptied.
 		/// </summary>
 		public static void ResetStatics()
 		{
-			foreach (Assembly asm in new[] { typeof(GameReferences).Assembly, typeof(Stubs.DeviceSettings).Assembly, typeof(pumpkin.display.MovieClip).Assembly })
+			if (_initial == null)
 			{
-				foreach (Type type in asm.GetTypes())
+				_initial = new List<KeyValuePair<FieldInfo, object>>();
+				foreach (Assembly asm in new[] { typeof(GameReferences).Assembly, typeof(Stubs.DeviceSettings).Assembly, typeof(MovieClip).Assembly })
 				{
-					if (type.IsGenericTypeDefinition)
-						continue;
-					foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					foreach (Type type in asm.GetTypes())
 					{
-						if (!f.IsLiteral && !f.IsInitOnly)
-							f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+						if (type.IsGenericTypeDefinition)
+							continue;
+						RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+						foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						{
+							if (f.IsLiteral)
+								continue;
+							object value = f.GetValue(null);
+							_initial.Add(new KeyValuePair<FieldInfo, object>(f, value));
+							if ((value is ICollection c && c.Count == 0) && !(value is Array))
+								_emptyAtStart.Add(f);
+						}
 					}
-					if (type.TypeInitializer != null)
-						type.TypeInitializer.Invoke(null, null);
 				}
 			}
+			foreach (var pair in _initial)
+			{
+				if (!pair.Key.IsInitOnly)
+					pair.Key.SetValue(null, pair.Value);
+				if (!_emptyAtStart.Contains(pair.Key))
+					continue;
+				if (pair.Value is IList list)
+					list.Clear();
+				else if (pair.Value is IDictionary dictionary)
+					dictionary.Clear();
+			}
+			StageInspector.Reset();
+		}
+
+		public void Do(params string[] commands)
+		{
+			foreach (string c in commands)
+				Runner.Execute(c);
+		}
+
+		public string Log { get { return string.Join("\n", Host.Log); } }
+
+		public DisplayObject Find(string name)
+		{
+			return StageInspector.FindVisible(name);
+		}
+
+		public T Component<T>(string objectName) where T : Component
+		{
+			GameObject go = GameObject.Find(objectName);
+			return go == null ? null : go.GetComponent<T>();
 		}
 
 		public void Dispose()
