@@ -69,14 +69,21 @@ public class Console : MonoBehaviour
 			}
 			else if (c == '\n' || c == '\r')
 			{
-				Run(_line);
-				_line = string.Empty;
+				RunLine();
 			}
 			else if (c != '`')
 			{
 				_line += c;
 			}
 		}
+		if (Input.GetKeyDown(KeyCode.Return))
+			RunLine();
+	}
+
+	void RunLine()
+	{
+		Run(_line);
+		_line = string.Empty;
 	}
 
 	void Run(string line)
