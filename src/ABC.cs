@@ -438,8 +438,8 @@ public class ABC : GameSceneBase
         mc.SetPositionOnScreen(topLeft.x + x, topLeft.y + y);
         string currLabel = string.Empty;
         // Every labelled frame of the card holds its own text field, so the letter is written once
-        // per label change while stepping through all frames; the card is left on its last frame
-        // unless a state is chosen below.
+        // per label change while stepping through all frames; the card then rests on the state
+        // chosen below.
         for (int frame = 1; frame <= mc.totalFrames; ++frame)
         {
           mc.gotoAndStop(frame);
@@ -464,6 +464,8 @@ public class ABC : GameSceneBase
           else
             mc.gotoAndStop("transparency");
         }
+        else
+          mc.gotoAndStop("button");
         if (targetList != null)
         {
           mc.userData = col.ToLowerString();
@@ -807,11 +809,13 @@ public class ABC : GameSceneBase
         _lstPrevAnimalNames = new List<string>();
     // Won names are remembered so GetRandomAnimal avoids repeating them.
     _lstPrevAnimalNames.Add(_animal.Name);
+    // The base raises no level on Hard, so there is nothing to undo there.
+    bool isHard = _levelType == LevelType.Hard;
     base.StartWin();
     _currentRoundOfLevelType++;
-    // Each difficulty plays three rounds; the first two load a new word directly. After the third,
+    // Each difficulty plays three rounds; the first two undo the base level-up. After the third,
     // the counter resets except on Hard, where it keeps counting.
-    if (_currentRoundOfLevelType < 3)
+    if (_currentRoundOfLevelType < 3 && !isHard)
       ChangeLevel(false);
     else
       if(_levelType != LevelType.Hard)

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using ZenmeNix;
 using pumpkin.display;
 using pumpkin.events;
+using pumpkin.text;
 using LibU3DXT;
 
 public class About : BaseParentsScene
@@ -312,6 +313,28 @@ public class About : BaseParentsScene
 	private void RateUs()
 	{
 		EtceteraPlugin.AskForReview(Ext.Localize("do_you_like_game"), Ext.Localize("please_review"), GameReferences.appManager.AppleId);
+	}
+	
+	/// <summary>
+	/// Adds a localized line of the given kind ("title", "button" or "name") to the credits, centred
+	/// below the previous one, and moves pos down past it.
+	/// </summary>
+	private MovieClip DrawCredit(string key, ref Vector2 pos, string kind)
+	{
+		MovieClip credit = Utils.instance.MovieClips.GetMovieClip(_backGroundSwf, "credit_" + kind, MovieClipUtils.ScaleType.UIElement);
+		credit.name = key;
+		credit.stopAll();
+		
+		TextField txt = credit.getChildByName<TextField>("txt");
+		txt.textFormat = Utils.instance.Fonts.Find(txt.textFormat);
+		txt.text = Ext.Localize(key);
+		
+		_credits.addChild(credit);
+		credit.x = pos.x;
+		credit.y = pos.y + credit.height / 2;
+		pos.y += credit.height;
+		
+		return credit;
 	}
 	
 	private bool IsCreditEnabled(string creditTag)

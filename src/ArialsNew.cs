@@ -170,8 +170,9 @@ public class ArialsNew : GameSceneBase
 			// animal's current spot is kept as its return target.
 			if(_alphas == null)
 			{
-				_X0 = central.x;
-				_Y0 = central.y;
+				// central sits on the unscaled back layer; the animals circle in game-layer units.
+				_X0 = central.x / R.scale;
+				_Y0 = central.y / R.scale;
 				_pathFromNull = 0;
 				
 				_alphas = new Dictionary<AnimalBase, float>();
@@ -398,15 +399,15 @@ public class ArialsNew : GameSceneBase
 	}
 	private void GetRandomArea()
 	{
-		// Draws random areas until two distinct ones are found, retrying on repeats. The enum
-		// needs at least two values or this loop never ends.
+		// Draws random areas until two distinct ones are found, retrying on repeats. Christmas has
+		// no animals of its own, so only the areas before it are drawn.
 		while(_dicAreas.Count != 2)
 		{			
-			int rand = _rand.Next(0, Enum.GetNames(typeof(AnimalBase.AreaENum)).Length);
+			int rand = _rand.Next(0, (int)AnimalBase.AreaENum.Christmas);
 			AnimalBase.AreaENum area =  (AnimalBase.AreaENum)rand;
 			if(!_dicAreas.ContainsKey(area))
 			{
-				MovieClip mc = new MovieClip(_swfPrefix, area.ToString());
+				MovieClip mc = Utils.instance.MovieClips.GetMovieClip(_swfPrefix, area.ToString(), MovieClipUtils.ScaleType.BackGround);
 				
 				RegisterForUnload(_swfPrefix);
 				
@@ -429,7 +430,7 @@ public class ArialsNew : GameSceneBase
 		{
 			backLayer.AddMovieClip (_dicAreas[a]);
 			// i%2 puts the first area at x 0 and the second at half the screen width.
-			_dicAreas[a].SetPositionOnScreen(i%2 * UnityEngine.Screen.width/2, UnityEngine.Screen.height/2);
+			_dicAreas[a].SetZeroPointOnScreen(i%2 * UnityEngine.Screen.width/2, UnityEngine.Screen.height/2);
 			i++;
 		}
 		
@@ -599,10 +600,15 @@ public class ArialsNew : GameSceneBase
 	
 	private void GetAnimals()
 	{
+		// Without the animals pack an area offers only its free animals, so a side gets no more
+		// than the poorer area has.
+		foreach (AnimalBase.AreaENum a in _dicAreaAndAnimals.Keys)
+			_counOfRequiredAnimals = Mathf.Min(_counOfRequiredAnimals, R.animals.GetAllAnimalsInArea(a).Count);
+		
 		foreach (AnimalBase.AreaENum a in _dicAreaAndAnimals.Keys)
 		{
 			// Keeps drawing random animals, skipping duplicates, until the area has the required
-			// count. The area must offer at least that many distinct animals.
+			// count.
 			while(_dicAreaAndAnimals[a].Count != _counOfRequiredAnimals)
 			{
 				AnimalBase ab = R.animals.GetRandomAnimalByArea(a);
@@ -1087,7 +1093,7 @@ public class ArialsNew : GameSceneBase
 			
 			// A drop outside that habitat's bounds sends the animal back to where the press began.
 			// It still plays the fail or success sound for its current placement.
-			if(!temp.getBounds (_backLayer).contains(_movedAnimal.picture.x, _movedAnimal.picture.y))
+			if(!temp.getBounds (_gameLayer).contains(_movedAnimal.picture.x, _movedAnimal.picture.y))
 			{
 				if(_movedAnimal.area != GetCurrentAreaForanimal(_movedAnimal))
 				{

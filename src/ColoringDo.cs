@@ -788,7 +788,7 @@ public class ColoringDo : GameSceneBase
         eraser.addEventListener(MouseEvent.MOUSE_LEAVE, OnEraserBtnLeave);
 
         MovieClip ind = eraser.getChildByName<MovieClip>("indikator");
-        ind.addFrameScript(ind.totalFrames, ClearAll);
+        ind.addFrameScript(ind.totalFrames - 1, ClearAll);
 
         ind.play();
     }

@@ -1266,14 +1266,16 @@ public class Digits : GameSceneBase
 	}
 
 	/// <summary>
-	/// Each win resets to a new round through ChangeLevel(false) until three wins have been
+	/// Each win undoes the base level-up through ChangeLevel(false) until three wins have been
 	/// counted; after that the counter is reset except on Hard, where it keeps growing, so Hard
-	/// goes on taking the else branch on every later win.
+	/// goes on taking the else branch on every later win. The base raises no level on Hard, so
+	/// there is nothing to undo there.
 	/// </summary>
 	protected override void StartWin()
 	{
+		bool isHard = _levelType == LevelType.Hard;
 		base.StartWin();
-		if (_winCount < 3)
+		if (_winCount < 3 && !isHard)
 		{
 			ChangeLevel(false);
 		}

@@ -136,11 +136,20 @@ public static class Ext
 		return p;
 	}
 
+	/// <summary>
+	/// Pixels relative to the parent's origin: the parent's scale counts, its position does not.
+	/// </summary>
+	static Vector2 ToParentPixels(MovieClip mc, Vector2 p)
+	{
+		Vector2 s = GlobalScale(mc.parent);
+		return new Vector2((p.x * mc.scaleX + mc.x) * s.x, (p.y * mc.scaleY + mc.y) * s.y);
+	}
+
 	static Rect ScreenBounds(MovieClip mc)
 	{
 		Rect local = mc.getBounds(mc).rect;
-		Vector2 min = ToScreen(mc, new Vector2(local.xMin, local.yMin));
-		Vector2 max = ToScreen(mc, new Vector2(local.xMax, local.yMax));
+		Vector2 min = ToParentPixels(mc, new Vector2(local.xMin, local.yMin));
+		Vector2 max = ToParentPixels(mc, new Vector2(local.xMax, local.yMax));
 		return Rect.MinMaxRect(Mathf.Min(min.x, max.x), Mathf.Min(min.y, max.y), Mathf.Max(min.x, max.x), Mathf.Max(min.y, max.y));
 	}
 
@@ -150,7 +159,7 @@ public static class Ext
 	}
 
 	/// <summary>
-	/// Moves the clip so that the centre of its bounds is at the given screen point.
+	/// Moves the clip so that the centre of its bounds is at the given point, in pixels from the parent's origin.
 	/// </summary>
 	public static void SetPositionOnScreen(this MovieClip mc, float x, float y)
 	{

@@ -527,8 +527,10 @@ public class Feeding : GameSceneBase
                     _lstSucAnimals.Add(animal);
                     RemoveBubble(animal.Name);
                     _gameLayer.removeChild(_activeFood);
-                    // The eaten food is detached from the game layer and from the stage.
+                    // The eaten food is detached from the game layer and from the stage, and its
+                    // dish stays empty.
                     _stage.removeChild(_activeFood);
+                    _dicFoods[animal.food] = null;
 
                     _activeFood = null;
 

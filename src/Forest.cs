@@ -971,7 +971,7 @@ public class Forest : MyMonoBeh
         }
 
         //чищаем карту
-        for (int i = 0; i < map.numChildren - 1; ++i)
+        for (int i = map.numChildren - 1; i >= 0; --i)
         {
             MovieClip child = map.getChildAt<MovieClip>(i);
             if (child.name.StartsWith("animal_"))

@@ -634,7 +634,6 @@ public class GameSceneBase : MonoBehaviour
 
     private void OnHelpTipClose(CEvent e)
     {
-        Utils.instance.MovieClips.ClearMovieClip(ref _helpMc);
         // When the hide animation finishes, the combined delegate runs StartHelpingHand first and
         // then ClearHelpMc, so closing the tip also plays the voice hint.
         MCTransform.TransformCallBack cb =ClearHelpMc;
@@ -860,6 +859,7 @@ public class GameSceneBase : MonoBehaviour
         // again; their null guards would otherwise return early.
         _mainLayer = null;
         _uiLayer = null;
+        _backLayer = null;
 
         // The stored level defaults to "Easy". A stored value that is not a LevelType name makes
         // Enum.Parse throw.

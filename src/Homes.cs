@@ -584,7 +584,7 @@ public class Homes : GameSceneBase
                         MovieClip intermediate = _dicAreas[area];
 	            		_gameLayer.AddMovieClip(intermediate);
 
-						intermediate.SetScale(animalScale, true);
+						intermediate.SetScale(areaScale, true);
 
                         Vector2 normSize = mc.GetPercentPositionOnScene(R.targetSwfResolution);
                         intermediate.SetPositionOnScreen(Screen.width * normSize.x, Screen.height  * normSize.y - intermediate.GetSizeOnScreen().y/2);
@@ -599,7 +599,7 @@ public class Homes : GameSceneBase
                         MovieClip namePlate = R.nameplatesManager.GetNamePlate(area.ToString().ToLower(), NamePlatesManager.NamePlateType.Bottom, area, NamePlatesManager.TriangleType.None);
                         _gameLayer.AddMovieClip(namePlate);
 
-                        namePlate.SetScale(areaScale, true);
+                        namePlate.SetScale(nameplateScale, true);
 
                         normSize = namePlateNormpoint.GetPercentPositionOnScene(R.targetSwfResolution);
                         namePlate.SetPositionOnScreen(Screen.width * normSize.x, Screen.height * normSize.y);
@@ -634,7 +634,7 @@ public class Homes : GameSceneBase
                             MovieClip animal = _dicAnimals[area].GetMovieClip();
                             _gameLayer.AddMovieClip(animal);
 
-                            animal.SetScale(nameplateScale, true);
+                            animal.SetScale(animalScale, true);
                             // The base scale is stored so ResizeAnimal can enlarge by 1.2 and
                             // later return to exactly this value.
                             _dicBaseAnimalScale.Add(_dicAnimals[area], animal.scaleX);

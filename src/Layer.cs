@@ -4,8 +4,8 @@ using pumpkin.display;
 using pumpkin.events;
 
 /// <summary>
-/// Display layer that can hold nested child layers; every layer except the back layer is scaled by
-/// R.scale.
+/// Display layer that can hold nested child layers; the game and UI layers are scaled by R.scale,
+/// the main layers that hold them and the back layer are not.
 /// </summary>
 public class Layer: MovieClip
 {				
@@ -35,7 +35,7 @@ public class Layer: MovieClip
 
 		this.childLayers = new List<Layer>();
 
-		if (this.type != LayerType.BackLayer)
+		if (this.type != LayerType.BackLayer && this.type != LayerType.MainLayer)
 			Ext.SetScale(this, R.scale, false);
 	}
 	

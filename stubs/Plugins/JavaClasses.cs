@@ -35,8 +35,8 @@ namespace Stubs.Java
 	public static class DeviceTools
 	{
 		public static string getBundleVersion() { return DeviceSettings.BundleVersion; }
-		public static string getSystemLanguage() { return DeviceSettings.Language; }
-		public static string getSystemCountry() { return DeviceSettings.Country; }
+		public static string getSystemLanguage() { Debug.Log("Device: system language " + DeviceSettings.Language); return DeviceSettings.Language; }
+		public static string getSystemCountry() { Debug.Log("Device: system country " + DeviceSettings.Country); return DeviceSettings.Country; }
 
 		public static void share(string text)
 		{

@@ -140,11 +140,12 @@ namespace UnityEngine
 			set { shared = value == null ? new Material[0] : (Material[])value.Clone(); instanced = false; }
 		}
 
-		// Reading gives this renderer's own copies of the shared materials (made once), as in Unity.
+		// Reading gives this renderer's own copies of the shared materials (made once), as in Unity; an
+		// assigned material is shared until read.
 		public Material material
 		{
 			get { Instantiate(); return shared.Length > 0 ? shared[0] : null; }
-			set { sharedMaterial = value; instanced = true; }
+			set { sharedMaterial = value; }
 		}
 
 		public Material[] materials

@@ -24,6 +24,7 @@ namespace UnityEngine
 		{
 			(".prefab.json", typeof(GameObject)),
 			(".png", typeof(Texture2D)),
+			(".mat.json", typeof(Material)),
 			(".xml", typeof(TextAsset)), (".txt", typeof(TextAsset)), (".json", typeof(TextAsset)), (".bytes", typeof(TextAsset)),
 			(".wav", typeof(AudioClip)), (".ogg", typeof(AudioClip)), (".mp3", typeof(AudioClip)),
 		};
@@ -66,8 +67,23 @@ namespace UnityEngine
 				return tex;
 			}
 			if (type == typeof(TextAsset)) return new TextAsset { name = name, data = File.ReadAllBytes(file) };
+			if (type == typeof(Material)) return LoadMaterial(file, name);
 			if (type == typeof(AudioClip)) return AudioClip.FromFile(file, name);
 			return null;
+		}
+
+		// A material file: {"shader": "Unlit/Transparent", "color": [r, g, b, a]}; the colour is optional.
+		static Material LoadMaterial(string file, string name)
+		{
+			using var doc = System.Text.Json.JsonDocument.Parse(File.ReadAllText(file));
+			var root = doc.RootElement;
+			var mat = new Material(Shader.Find(root.TryGetProperty("shader", out var sh) ? sh.GetString() : null)) { name = name };
+			if (root.TryGetProperty("color", out var c))
+			{
+				var a = c.EnumerateArray().Select(e => e.GetSingle()).ToArray();
+				mat.color = new Color(a[0], a[1], a[2], a.Length > 3 ? a[3] : 1f);
+			}
+			return mat;
 		}
 
 		public static Object[] FindObjectsOfTypeAll(Type type) =>

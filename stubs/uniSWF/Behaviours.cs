@@ -80,7 +80,9 @@ public class MovieClipOverlayCameraBehaviour : MonoBehaviour
 namespace pumpkin.swf
 {
 	/// <summary>A clip placed in the world at its GameObject's transform: one Flash pixel is
-	/// drawScale * the camera's world units per pixel (see calcOthoScale), x right and y down from the transform.</summary>
+	/// drawScale * the camera's world units per pixel (see calcOthoScale), x right and y down from the transform.
+	/// The clip sits in a root whose scale does that mapping, so movieClip.localToGlobal and getBounds(null)
+	/// answer world units around the transform (y up).</summary>
 	public abstract class MovieClipBehaviourBase : MonoBehaviour
 	{
 		internal static readonly List<MovieClipBehaviourBase> live = new List<MovieClipBehaviourBase>();
@@ -96,6 +98,8 @@ namespace pumpkin.swf
 
 		internal abstract bool animates { get; }
 
+		readonly Sprite root = new Sprite();
+
 		/// <summary>(Re)builds movieClip from swf and symbolName; nothing while either is unset.</summary>
 		public void Awake()
 		{
@@ -109,9 +113,19 @@ namespace pumpkin.swf
 			}
 			if (string.IsNullOrEmpty(swf) || string.IsNullOrEmpty(symbolName))
 				return;
+			if (movieClip != null)
+				root.removeChild(movieClip);
 			movieClip = new MovieClip(swf, symbolName);
+			root.addChild(movieClip);
+			fitRoot();
 			if (!animates)
 				movieClip.stopAll();
+		}
+
+		void fitRoot()
+		{
+			root.scaleX = drawScale.x * othoScale;
+			root.scaleY = -drawScale.y * othoScale;
 		}
 
 		/// <summary>Makes one Flash pixel (times drawScale) one screen pixel of this orthographic camera.</summary>
@@ -119,6 +133,7 @@ namespace pumpkin.swf
 		{
 			if (cam != null && cam.pixelHeight > 0)
 				othoScale = 2f * cam.orthographicSize / cam.pixelHeight;
+			fitRoot();
 		}
 
 		void Update()
@@ -131,10 +146,10 @@ namespace pumpkin.swf
 			live.Remove(this);
 		}
 
-		/// <summary>World position of a point in the clip's Flash space.</summary>
+		/// <summary>World position of a point in the root's space (what movieClip.getBounds(null) answers).</summary>
 		internal Vector3 toWorld(Vector2 p)
 		{
-			return transform.TransformPoint(new Vector3(p.x * drawScale.x * othoScale, -p.y * drawScale.y * othoScale, 0f));
+			return transform.TransformPoint(new Vector3(p.x, p.y, 0f));
 		}
 	}
 }
