@@ -34,16 +34,17 @@ namespace Game.Tests
 
 		/// <summary>
 		/// The store answers the full game paid on the menu; the saved level unlocks the level
-		/// buttons, and the one for the level is tapped once the first hint is over.
+		/// buttons, and the one for the level is tapped while no hint blocks the screen.
 		/// </summary>
-		public static GameRun Bought(string scene, string level, string button)
+		public static GameRun Bought(string scene, string level, string button, float tapAfter = 8)
 		{
 			var game = new GameRun();
 			game.Do("wait 2");
 			ZenmeNix.StorePlugin.Instance.AnswerPaidForTest(Purchases.GetPurchaseItemFullKey(Purchases.FULL_GAME));
 			GameSettings.instance.SetString(scene + "_lastLevel", level);
 			Host.LoadScene(scene);
-			game.Do("wait 8", "tap " + button, "wait 6");
+			game.Do("wait " + tapAfter.ToString(CultureInfo.InvariantCulture), "tap " + button);
+			Assert.Equal(level, Field<object>(game.Component<GameSceneBase>("MainCamera"), "_levelType").ToString());
 			return game;
 		}
 
@@ -140,7 +141,7 @@ namespace Game.Tests
 		{
 			using (var game = MiniGame.Bought("ABC", "Hard", "abclvlHard"))
 			{
-				ABC abc = game.Component<ABC>("MainCamera");
+				ABC abc = Start(game);
 				PlaceEveryCard(game, abc);
 				game.Do("wait 8");
 

@@ -81,10 +81,10 @@ namespace Game.Tests
 		[Fact]
 		public void ABoughtWinOnHardStaysOnHard()
 		{
-			using (var game = MiniGame.Bought("Digits", "Hard", "lvlHard"))
+			using (var game = MiniGame.Bought("Digits", "Hard", "lvlHard", 4))
 			{
+				game.Do("wait 4");
 				Digits digits = game.Component<Digits>("MainCamera");
-				Assert.Equal("Hard", Field<object>(digits, "_levelType").ToString());
 				Answer(game, digits, true);
 				game.Do("wait 8");
 
