@@ -290,9 +290,10 @@ public class Feeding : GameSceneBase
             _dicFoods.Add(foodNum, foodMC);
             // Each food goes to the dish whose index equals its position in _dicFoods (first added
             // to dish 0, and so on). OnFoodMouseDown relies on this when it maps a pressed dish
-            // back to a food by walking _dicFoods.Keys in order.
-            foodMC.x = _dishesCoords[_dicFoods.Count - 1].x;
-            foodMC.y = _dishesCoords[_dicFoods.Count - 1].y;
+            // back to a food by walking _dicFoods.Keys in order. The dishes sit on the unscaled back
+            // layer, the foods on the game layer.
+            foodMC.x = _dishesCoords[_dicFoods.Count - 1].x / R.scale;
+            foodMC.y = _dishesCoords[_dicFoods.Count - 1].y / R.scale;
 
             TweenerObj.Callback callback = null;
             // Only the last food's slide-in tween calls StartHelpingHand, so the demonstration
@@ -354,9 +355,9 @@ public class Feeding : GameSceneBase
         foreach (AnimalBase animal in _lstAnimals)
         {
             // The back layer is split into one column per animal, and animal i is centred at
-            // width/2 + i*width. For example, with an unscaled width of 1200 and 3 animals, the
-            // centres are 200, 600 and 1000.
-            float width = _backLayer.width / _backLayer.scaleX / _countOfAnimals;
+            // width/2 + i*width in game-layer units. For example, with a width of 1200 and 3
+            // animals, the centres are 200, 600 and 1000.
+            float width = _backLayer.width / _gameLayer.scaleX / _countOfAnimals;
             float offsetX = width / 2;
             float tableTop = Screen.height * 0.7f;
             

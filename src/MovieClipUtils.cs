@@ -33,7 +33,8 @@ public class MovieClipUtils
 
 	MovieClipTransformer _movieClipTransformer;
 	/// <summary>
-	/// Kept on its own object across scene loads.
+	/// Kept on its own object across scene loads. The games destroy that object, named
+	/// "transformer", to drop every running transform; the next read makes a new one.
 	/// </summary>
 	public MovieClipTransformer movieClipTransformer
 	{
@@ -41,7 +42,7 @@ public class MovieClipUtils
 		{
 			if (_movieClipTransformer == null)
 			{
-				GameObject go = ZenmeNix.Helpers.CreateGameObject("MovieClipTransformer", typeof(MovieClipTransformer));
+				GameObject go = ZenmeNix.Helpers.CreateGameObject("transformer", typeof(MovieClipTransformer));
 				Object.DontDestroyOnLoad(go);
 				_movieClipTransformer = go.GetComponent<MovieClipTransformer>();
 			}

@@ -26,10 +26,10 @@ namespace Game.Tests
 			throw new System.MissingFieldException(name);
 		}
 
-		public static string Centre(DisplayObject o)
+		public static string Centre(DisplayObject o, float dx = 0)
 		{
 			Rect r = StageInspector.ScreenRect(o);
-			return string.Format(CultureInfo.InvariantCulture, "{0} {1}", r.center.x, r.center.y);
+			return string.Format(CultureInfo.InvariantCulture, "{0} {1}", r.center.x + dx, r.center.y);
 		}
 
 		/// <summary>
@@ -58,6 +58,13 @@ namespace Game.Tests
 	{
 		static T Field<T>(object o, string name) { return MiniGame.Field<T>(o, name); }
 
+		// Held right of its centre: with a long word the first card lies under the level buttons.
+		static void Drag(GameRun game, MovieClip card, MovieClip slot)
+		{
+			float dx = StageInspector.ScreenRect(card).width * 0.3f;
+			game.Do("drag " + MiniGame.Centre(card, dx) + " " + MiniGame.Centre(slot, dx));
+		}
+
 		static void PlaceEveryCard(GameRun game, ABC abc)
 		{
 			var cards = Field<List<MovieClip>>(abc, "_activeLetters");
@@ -66,7 +73,8 @@ namespace Game.Tests
 			{
 				MovieClip slot = slots.First(s => (string)s.userData == (string)card.userData);
 				Assert.Equal("button", card.currentLabel);
-				game.Do("drag " + MiniGame.Centre(card) + " " + MiniGame.Centre(slot), "wait 0.5");
+				Drag(game, card, slot);
+				game.Do("wait 0.5");
 				Assert.Equal("static", card.currentLabel);
 				Assert.Equal(new Vector2(slot.x, slot.y), new Vector2(card.x, card.y));
 			}
@@ -107,7 +115,8 @@ namespace Game.Tests
 				MovieClip slot = slots.First(s => (string)s.userData != (string)card.userData);
 				Vector2 start = new Vector2(card.x, card.y);
 
-				game.Do("drag " + MiniGame.Centre(card) + " " + MiniGame.Centre(slot), "wait 0.1");
+				Drag(game, card, slot);
+				game.Do("wait 0.1");
 
 				Assert.Equal(start, new Vector2(card.x, card.y));
 				Assert.Contains(card, cards);

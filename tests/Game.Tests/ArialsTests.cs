@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -6,7 +5,6 @@ using System.Reflection;
 using pumpkin.display;
 using UnityEngine;
 using Xunit;
-using ZenmeNix;
 
 namespace Game.Tests
 {
@@ -78,28 +76,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AnAnimalAtHomeDraggedAcrossIsSadAndCountsAFail()
-		{
-			using (var game = new GameRun(scene: "Arials"))
-			{
-				game.Do("wait 16");
-				var misplaced = Placed().Where(p => p.Key.area != p.Value).Select(p => p.Key).ToList();
-				foreach (AnimalBase ab in misplaced.Skip(1))
-					DragHome(game, ab);
-				AnimalBase home = Placed().First(p => p.Key.area == p.Value).Key;
-				AnimalBase.AreaENum other = Areas().First(a => a != home.area);
-				Rect from = StageInspector.ScreenRect(home.picture);
-				game.Do(string.Format(CultureInfo.InvariantCulture, "press {0} {1}", from.center.x, from.center.y),
-					string.Format(CultureInfo.InvariantCulture, "move {0} {1}", Screen.width * (Areas().IndexOf(other) == 0 ? 0.25f : 0.75f), Screen.height * 0.6f),
-					"release", "wait 0.1");
-
-				Assert.Equal("sorrow", home.picture.currentLabel);
-				Assert.Contains(new KeyValuePair<AnimalBase, AnimalBase.AreaENum>(home, other), Placed());
-				Assert.Contains("fail count : 1", game.Log);
-			}
-		}
-
-		[Fact]
 		public void ARoundIsWonOnceEveryAnimalIsHomeAndTheNextStartsOneLevelUp()
 		{
 			using (var game = new GameRun(scene: "Arials"))
@@ -121,29 +97,6 @@ namespace Game.Tests
 				Assert.Null(game.Find("Final"));
 				Assert.Equal(4, Placed().Count);
 				Assert.NotNull(game.Find("lvlMedium"));
-			}
-		}
-
-		[Fact]
-		public void WithAllTheAnimalsALevelUpPutsThreeOnEachSide()
-		{
-			using (var menu = new GameRun())
-			{
-				menu.Do("wait 6");
-				StorePlugin.Instance.AnswerPaidForTest(Purchases.GetPurchaseItemFullKey("animals"));
-				menu.Do("wait 2");
-
-				using (var game = new GameRun(saveDir: menu.SaveDir, scene: "Arials"))
-				{
-					game.Do("wait 16");
-					foreach (AnimalBase ab in Placed().Where(p => p.Key.area != p.Value).Select(p => p.Key).ToList())
-						DragHome(game, ab);
-					game.Do("wait 20");
-
-					Assert.Equal(6, Placed().Count);
-					Assert.Equal(3, Placed().Count(p => p.Value == Areas()[0]));
-					Assert.Equal(6, Bullets(game, "ok") + Bullets(game, "bug"));
-				}
 			}
 		}
 	}

@@ -10,12 +10,6 @@ namespace Game.Tests
 {
 	public class MemoryTests
 	{
-		static object Field(object o, string name)
-		{
-			return o.GetType().BaseType.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(o)
-				?? o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(o);
-		}
-
 		static Memory Scene()
 		{
 			GameObject cam = GameObject.Find("MainCamera");
@@ -28,7 +22,7 @@ namespace Game.Tests
 		static List<KeyValuePair<MovieClip, string>> Cards()
 		{
 			var list = new List<KeyValuePair<MovieClip, string>>();
-			foreach (object card in (System.Array)Field(Scene(), "_matrix"))
+			foreach (object card in (System.Array)typeof(Memory).GetField("_matrix", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Scene()))
 			{
 				if (card != null)
 					list.Add(new KeyValuePair<MovieClip, string>((MovieClip)card, ((MovieClip)card.GetType().GetProperty("Animal").GetValue(card)).name));
@@ -121,6 +115,43 @@ namespace Game.Tests
 					Assert.Equal(cards, Cards().Count);
 					Assert.Equal(cards / 2, Cards().Select(c => c.Value).Distinct().Count());
 				}
+			}
+		}
+
+		[Theory]
+		[InlineData("idle")]
+		[InlineData("fails")]
+		[InlineData("tips")]
+		public void TheHelpingHandComesBack(string how)
+		{
+			using (var game = new GameRun(scene: "Memory"))
+			{
+				game.Do("wait 5");
+				Assert.Null(game.Find("hand"));
+				if (how == "idle")
+				{
+					game.Do("wait 13");
+				}
+				else if (how == "fails")
+				{
+					for (int i = 0; i < 5; i++)
+					{
+						var cards = Cards();
+						Tap(game, cards[0].Key);
+						game.Do("wait 0.3");
+						Tap(game, cards.First(c => c.Value != cards[0].Value).Key);
+						game.Do("wait 1.5");
+					}
+					Assert.Contains("fail count : 5", game.Log);
+				}
+				else
+				{
+					game.Do("tap tips", "wait 2");
+					Assert.NotNull(game.Find("helpMc"));
+					game.Do("tap 960 700", "wait 1.5");
+					Assert.Null(game.Find("helpMc"));
+				}
+				Assert.NotNull(game.Find("hand"));
 			}
 		}
 
