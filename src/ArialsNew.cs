@@ -430,7 +430,7 @@ public class ArialsNew : GameSceneBase
 		{
 			backLayer.AddMovieClip (_dicAreas[a]);
 			// i%2 puts the first area at x 0 and the second at half the screen width.
-			_dicAreas[a].SetZeroPointOnScreen(i%2 * UnityEngine.Screen.width/2, UnityEngine.Screen.height/2);
+			_dicAreas[a].SetPositionOnScreen(i%2 * UnityEngine.Screen.width/2, UnityEngine.Screen.height/2);
 			i++;
 		}
 		
@@ -600,11 +600,6 @@ public class ArialsNew : GameSceneBase
 	
 	private void GetAnimals()
 	{
-		// Without the animals pack an area offers only its free animals, so a side gets no more
-		// than the poorer area has.
-		foreach (AnimalBase.AreaENum a in _dicAreaAndAnimals.Keys)
-			_counOfRequiredAnimals = Mathf.Min(_counOfRequiredAnimals, R.animals.GetAllAnimalsInArea(a).Count);
-		
 		foreach (AnimalBase.AreaENum a in _dicAreaAndAnimals.Keys)
 		{
 			// Keeps drawing random animals, skipping duplicates, until the area has the required

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using pumpkin.display;
 
@@ -129,13 +130,6 @@ public static class Ext
 		return s;
 	}
 
-	static Vector2 ToScreen(DisplayObject o, Vector2 p)
-	{
-		for (; o != null; o = o.parent)
-			p = new Vector2(p.x * o.scaleX + o.x, p.y * o.scaleY + o.y);
-		return p;
-	}
-
 	/// <summary>
 	/// Pixels relative to the parent's origin: the parent's scale counts, its position does not.
 	/// </summary>
@@ -153,31 +147,42 @@ public static class Ext
 		return Rect.MinMaxRect(Mathf.Min(min.x, max.x), Mathf.Min(min.y, max.y), Mathf.Max(min.x, max.x), Mathf.Max(min.y, max.y));
 	}
 
-	public static Vector2 GetPositionOnScreen(this MovieClip mc)
+	static readonly ConditionalWeakTable<MovieClip, StrongBox<Vector2>> _zeroPoints = new ConditionalWeakTable<MovieClip, StrongBox<Vector2>>();
+
+	static Vector2 ZeroPoint(MovieClip mc)
 	{
-		return ScreenBounds(mc).center;
+		StrongBox<Vector2> zero;
+		return _zeroPoints.TryGetValue(mc, out zero) ? zero.Value : Vector2.zero;
 	}
 
 	/// <summary>
-	/// Moves the clip so that the centre of its bounds is at the given point, in pixels from the parent's origin.
+	/// Where the clip's zero point is, in pixels from the parent's origin.
+	/// </summary>
+	public static Vector2 GetPositionOnScreen(this MovieClip mc)
+	{
+		Vector2 s = GlobalScale(mc.parent);
+		return new Vector2(mc.x * s.x, mc.y * s.y) - ZeroPoint(mc);
+	}
+
+	/// <summary>
+	/// Puts the clip's zero point at the given point, in pixels from the parent's origin. The zero
+	/// point is the registration point unless SetZeroPointOnScreen moved it.
 	/// </summary>
 	public static void SetPositionOnScreen(this MovieClip mc, float x, float y)
 	{
-		Vector2 delta = new Vector2(x, y) - GetPositionOnScreen(mc);
-		Vector2 parentScale = GlobalScale(mc.parent);
-		mc.x += delta.x / parentScale.x;
-		mc.y += delta.y / parentScale.y;
+		Vector2 s = GlobalScale(mc.parent);
+		Vector2 zero = ZeroPoint(mc);
+		mc.x = (x + zero.x) / s.x;
+		mc.y = (y + zero.y) / s.y;
 	}
 
 	/// <summary>
-	/// Puts the clip's registration point at the given screen point.
+	/// Sets where the registration point lies from the zero point, in pixels: (-w/2, -h/2) makes a
+	/// clip registered at its top-left corner be placed by its centre.
 	/// </summary>
 	public static void SetZeroPointOnScreen(this MovieClip mc, float x, float y)
 	{
-		Vector2 zero = ToScreen(mc.parent, Vector2.zero);
-		Vector2 parentScale = GlobalScale(mc.parent);
-		mc.x = (x - zero.x) / parentScale.x;
-		mc.y = (y - zero.y) / parentScale.y;
+		_zeroPoints.AddOrUpdate(mc, new StrongBox<Vector2>(new Vector2(x, y)));
 	}
 
 	/// <summary>

@@ -76,7 +76,7 @@ public class Homes : GameSceneBase
             _dicAreas = new Dictionary<AnimalBase.AreaENum, MovieClip>();
             _dicAnimals = new Dictionary<AnimalBase.AreaENum, AnimalBase>();
             CreateBackLayer();
-            _backLayer.SetZeroPointOnScreen(0, (Screen.height - _backLayer.GetSizeOnScreen().y) / 2);
+            _backLayer.SetPositionOnScreen(0, (Screen.height - _backLayer.GetSizeOnScreen().y) / 2);
 			_backLayer.addEventListener(MouseEvent.MOUSE_DOWN, OnAnimalMouseDown);
 			_backLayer.addEventListener(MouseEvent.MOUSE_MOVE, OnAnimalMouseMove);
 			_backLayer.addEventListener(MouseEvent.MOUSE_UP, OnAnimalMouseUp);

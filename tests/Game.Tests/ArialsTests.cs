@@ -91,11 +91,11 @@ namespace Game.Tests
 				Assert.NotNull(game.Find("Final"));
 				Assert.All(Placed(), p => Assert.Equal("joy", p.Key.picture.currentLabel));
 
-				// Free game, so the level goes up; without the animals pack a side has only its 2 free animals.
+				// Free game, so the level goes up: 3 animals a side.
 				game.Do("wait 20");
 				Assert.Equal("Medium", GameSettings.instance.GetString("Arials_lastLevel", "Easy"));
 				Assert.Null(game.Find("Final"));
-				Assert.Equal(4, Placed().Count);
+				Assert.Equal(6, Placed().Count);
 				Assert.NotNull(game.Find("lvlMedium"));
 			}
 		}

@@ -96,6 +96,18 @@ namespace Game.Tests
 			}
 		}
 
+		// The credits scroll by themselves: waits until the line is between the title and the advert.
+		static void WaitOnScreen(GameRun game, string name)
+		{
+			for (int i = 0; i < 60; i++)
+			{
+				UnityEngine.Rect r = StageInspector.ScreenRect(game.Find(name));
+				if (r.yMin > 100 && r.yMax < 500)
+					return;
+				game.Do("wait 0.25");
+			}
+		}
+
 		[Fact]
 		public void AboutDrawsTheCreditsScrollsThemAndOpensTheirLinks()
 		{
@@ -107,6 +119,7 @@ namespace Game.Tests
 				Assert.Equal("Mark Levin", Text(game.Find("credit_name_mark")));
 				Assert.Equal("Emily Carter", Text(game.Find("credit_voice_en")));
 
+				WaitOnScreen(game, "eula");
 				game.Do("tap eula", "wait 4");
 				Assert.Contains("about_eulaClicked", game.Log);
 				Assert.Equal("Cannot open https://animals.example/eula. Please check your internet connection.", EtceteraAndroid.ShownAlertMessage);
@@ -115,6 +128,7 @@ namespace Game.Tests
 				float y = StageInspector.ScreenRect(game.Find("email_us")).y;
 				game.Do("wait 3");
 				Assert.True(StageInspector.ScreenRect(game.Find("email_us")).y < y - 150);
+				WaitOnScreen(game, "email_us");
 				game.Do("tap email_us", "wait 1");
 				Assert.Contains("OpenURL: mailto:support@animals.example", game.Log);
 			}
