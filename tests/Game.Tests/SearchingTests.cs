@@ -23,6 +23,11 @@ namespace Game.Tests
 		static MovieClip WaitForTarget(GameRun game, Searching searching)
 		{
 			game.Do("wait 3");
+			for (int i = 0; i < 40 && Field<MovieClip>(searching, "_mission") == null && Field<MovieClip>(searching, "_missionMini") == null; i++)
+				game.Do("wait 0.25");
+			// After 5 s the card has flown up already: a tap on the small card opens it again.
+			if (Field<MovieClip>(searching, "_mission") == null)
+				game.Do("tap " + MiniGame.Centre(Field<MovieClip>(searching, "_missionMini")), "wait 1");
 			MovieClip target = Field<MovieClip>(searching, "_findingObj");
 			Assert.Equal(target.getSymbolName().ToLower().Localize(), Named(searching));
 			game.Do("tap " + MiniGame.Centre(Field<MovieClip>(searching, "_mission")), "wait 4");
