@@ -186,13 +186,13 @@ public class GameWithAnimalSelect : MonoBehaviour
                     // beyond it so that side is never empty.
                     if (_currSwipeDist > 0f)
                     {
-                        _centerGo = GetNeighbour(true);
+                        _centerGo = _lstActiveGo[GetLeftRigthIndex(true)];
                         _currSwipeDist = Vector3.zero.x - _centerGo.transform.position.x;
                         AddItem(true);
                     }
                     else
                     {
-                        _centerGo = GetNeighbour(false);
+                        _centerGo = _lstActiveGo[GetLeftRigthIndex(false)];
                         _currSwipeDist = Vector3.zero.x - _centerGo.transform.position.x;
                         AddItem(false);
                     }
@@ -361,10 +361,7 @@ public class GameWithAnimalSelect : MonoBehaviour
                 _centerGo = go;
             }
             go.transform.position = new Vector3(x, go.transform.position.y, go.transform.position.z);
-            if (!_lstActiveGo.Contains(go))
-            {
-                _lstActiveGo.Add(go);
-            }
+            _lstActiveGo.Add(go);
         }
     }
 
@@ -467,25 +464,6 @@ public class GameWithAnimalSelect : MonoBehaviour
             }
             _swipeSum = 1e-05f;
         }
-    }
-
-    /// <summary>
-    /// The sheet next to the centre on that side. With fewer than three animals that side can be
-    /// empty; the neighbour from the list is then moved there first.
-    /// </summary>
-    protected virtual GameObject GetNeighbour(bool left)
-    {
-        GameObject go = _lstActiveGo[GetLeftRigthIndex(left)];
-        if (go == _centerGo && _lstItems.Count > 1)
-        {
-            go = _lstItems[GetRealAnimalIndex(_lstItems.IndexOf(_centerGo) + (left ? -1 : 1))];
-            go.transform.position = new Vector3(_centerGo.transform.position.x + (left ? -1 : 1) * (_sizeOfPaper.x * R.scale + _range), go.transform.position.y, go.transform.position.z);
-            if (!_lstActiveGo.Contains(go))
-            {
-                _lstActiveGo.Add(go);
-            }
-        }
-        return go;
     }
 
     protected virtual void AddItem(bool isLeft)
@@ -648,7 +626,7 @@ public class GameWithAnimalSelect : MonoBehaviour
         _isFullMoving = true;
         _swipeByBtn = true;
         _isMouseDown = true;
-        _centerGo = GetNeighbour(true);
+        _centerGo = _lstActiveGo[GetLeftRigthIndex(true)];
         // The offset brings the left neighbour to the middle, and a new sheet is added past it on
         // the left.
         _currSwipeDist = Vector3.zero.x - _centerGo.transform.position.x;
@@ -662,7 +640,7 @@ public class GameWithAnimalSelect : MonoBehaviour
         _isFullMoving = true;
         _swipeByBtn = true;
         _isMouseDown = true;
-        _centerGo = GetNeighbour(false);
+        _centerGo = _lstActiveGo[GetLeftRigthIndex(false)];
         _currSwipeDist = Vector3.zero.x - _centerGo.transform.position.x;
         AddItem(false);
     }
