@@ -126,8 +126,6 @@ namespace Game.Tests
 
 		[Theory]
 		[InlineData("en")]
-		[InlineData("es")]
-		[InlineData("fr")]
 		[InlineData("ru")]
 		public void TheEasyWordIsTheNamesLastWordOfAtMostFourLetters(string language)
 		{

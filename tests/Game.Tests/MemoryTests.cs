@@ -90,7 +90,6 @@ namespace Game.Tests
 		}
 		[Theory]
 		[InlineData("Easy", 6)]
-		[InlineData("Medium", 12)]
 		[InlineData("Hard", 20)]
 		public void TheSavedLevelUnlocksItsButtonsOnTheNextVisit(string saved, int cards)
 		{

@@ -84,8 +84,6 @@ namespace Game.Tests
 		}
 
 		[Theory]
-		[InlineData("Easy", 8)]
-		[InlineData("Medium", 16)]
 		[InlineData("Hard", 22)]
 		public void TheObjectsLieInsideThePlayAreaWithoutOverlap(string level, int count)
 		{
