@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using pumpkin.display;
 using UnityEngine;
 using Xunit;
@@ -12,8 +11,7 @@ namespace Game.Tests
 	{
 		static object Field(string name)
 		{
-			Feeding scene = GameObject.Find("MainCamera").GetComponent<Feeding>();
-			return typeof(Feeding).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scene);
+			return MiniGame.Field<object>(GameObject.Find("MainCamera").GetComponent<Feeding>(), name);
 		}
 
 		static List<AnimalBase> Animals()

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using pumpkin.display;
 using pumpkin.text;
 using Stubs;
@@ -26,7 +25,7 @@ namespace Game.Tests
 
 		static List<string> BackList()
 		{
-			return (List<string>)typeof(Forest).GetField("_backList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TheForest());
+			return MiniGame.Field<List<string>>(TheForest(), "_backList");
 		}
 
 		/// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using pumpkin.display;
 using UnityEngine;
 using Xunit;
@@ -11,8 +10,7 @@ namespace Game.Tests
 	{
 		static object Field(string name)
 		{
-			Homes scene = GameObject.Find("MainCamera").GetComponent<Homes>();
-			return typeof(Homes).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scene);
+			return MiniGame.Field<object>(GameObject.Find("MainCamera").GetComponent<Homes>(), name);
 		}
 
 		/// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using pumpkin.display;
 using UnityEngine;
 using Xunit;
@@ -22,7 +21,7 @@ namespace Game.Tests
 		static List<KeyValuePair<MovieClip, string>> Cards()
 		{
 			var list = new List<KeyValuePair<MovieClip, string>>();
-			foreach (object card in (System.Array)typeof(Memory).GetField("_matrix", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Scene()))
+			foreach (object card in MiniGame.Field<System.Array>(Scene(), "_matrix"))
 			{
 				if (card != null)
 					list.Add(new KeyValuePair<MovieClip, string>((MovieClip)card, ((MovieClip)card.GetType().GetProperty("Animal").GetValue(card)).name));
