@@ -49,7 +49,6 @@ public static class Purchases
 	{
 		_items = new List<PurchaseItem>
 		{
-			new PurchaseItem(FULL_GAME, "full_game", false, false),
 			new PurchaseItem("animals", "animals", false, false),
 			new PurchaseItem("arials", Labels.miniGame, true, false),
 			new PurchaseItem("homes", Labels.miniGame, true, false),
@@ -59,16 +58,18 @@ public static class Purchases
 			new PurchaseItem("abc", Labels.miniGame, false, true),
 			new PurchaseItem("digits", Labels.miniGame, false, true),
 			new PurchaseItem("searching", Labels.miniGame, false, true),
-			new PurchaseItem("puzzle", Labels.miniGame, false, true)
+			new PurchaseItem("puzzle", Labels.miniGame, false, true),
+			new PurchaseItem(FULL_GAME, "full_game", false, false)
 		};
 	}
 
 	/// <summary>
-	/// Installed items first, each group in its listed order.
+	/// Installed items first, each group in its listed order. The full game stays last: the store
+	/// list shows no card for it and pairs the others by index.
 	/// </summary>
 	public static void SortItems()
 	{
-		_items = items.OrderBy(item => item.isInstalled ? 0 : 1).ToList();
+		_items = items.OrderBy(item => item.name == FULL_GAME ? 2 : item.isInstalled ? 0 : 1).ToList();
 	}
 
 	public static string[] GetAllKeys()

@@ -153,23 +153,74 @@ namespace Game.Tests
 						Assert.Equal(item.isCanTry ? "button" : "unactive", ((MovieClip)card.getChildByName("btn_try_once")).currentLabel);
 				}
 				Assert.Equal("Installed", Text(((MovieClip)game.Find("memory")).getChildByName("installed")));
+				AssertCardsInTwoColumns(game);
 
-				TapCardChild(game, "abc", "btn_try_once");
+				ScrollToEnd(game);
+				TapCardChild(game, "puzzle", "btn_try_once");
 				game.Do("wait 4");
-				Assert.Equal("abc", Application.loadedLevelName);
-				Assert.Equal("ABC", R.currentLevel);
+				Assert.Equal("puzzle", Application.loadedLevelName);
+				Assert.Equal("Puzzle", R.currentLevel);
 
-				R.settings.SetBoolean("try_abc", true);
+				R.settings.SetBoolean("try_puzzle", true);
 				using (var again = new GameRun(() => DeviceSettings.Language = "en", game.SaveDir, "Extend"))
 				{
 					again.Do("wait 2");
-					var tryBtn = (MovieClip)((MovieClip)again.Find("abc")).getChildByName("btn_try_once");
+					ScrollToEnd(again);
+					var tryBtn = (MovieClip)((MovieClip)again.Find("puzzle")).getChildByName("btn_try_once");
 					Assert.Equal("unactive", tryBtn.currentLabel);
-					TapCardChild(again, "abc", "btn_try_once");
+					TapCardChild(again, "puzzle", "btn_try_once");
 					again.Do("wait 2");
 					Assert.Equal("Extend", R.currentLevel);
+					TapCardChild(again, "puzzle", "btn_buy");
+					again.Do("wait 1");
+					Assert.Contains("StorePlugin: purchase of com.example.animals.puzzle requested", again.Log);
+					Assert.False(Purchases.GetItemByName("puzzle").isInstalled);
 				}
 			}
+		}
+
+		// The forest sorts the list (installed first) before the store shows it.
+		[Theory]
+		[InlineData(null)]
+		[InlineData("abc")]
+		[InlineData("unlock_full_game")]
+		public void TheStoreListPairsItsCardsInEverySortedOrder(string bought)
+		{
+			using (var game = new GameRun(() => DeviceSettings.Language = "en", scene: "Extend"))
+			{
+				if (bought != null)
+					R.settings.SetBoolean(bought, true);
+				Purchases.SortItems();
+				Application.LoadLevel("Extend");
+				game.Do("wait 2");
+				AssertCardsInTwoColumns(game);
+			}
+		}
+
+		// Every card but the full game's in its own place, two columns, two cards a row.
+		static void AssertCardsInTwoColumns(GameRun game)
+		{
+			var places = new System.Collections.Generic.HashSet<Vector2>();
+			var columns = new System.Collections.Generic.HashSet<float>();
+			var rows = new System.Collections.Generic.Dictionary<float, int>();
+			foreach (Purchases.PurchaseItem item in Purchases.items)
+			{
+				if (item.name == Purchases.FULL_GAME)
+					continue;
+				Rect r = StageInspector.ScreenRect(game.Find(item.name));
+				Assert.True(places.Add(r.position), item.name + " shares a place");
+				columns.Add(r.x);
+				rows[r.y] = rows.TryGetValue(r.y, out int n) ? n + 1 : 1;
+			}
+			Assert.Equal(2, columns.Count);
+			Assert.All(rows.Values, n => Assert.Equal(2, n));
+		}
+
+		// Drags the list up until it stops.
+		static void ScrollToEnd(GameRun game)
+		{
+			for (int i = 0; i < 3; i++)
+				game.Do("drag 512 450 512 50", "wait 2");
 		}
 
 		[Theory]
