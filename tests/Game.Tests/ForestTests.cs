@@ -88,6 +88,32 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void TheFreeForestShowsTheAnimalsThatTheMiniGamesOffer()
+		{
+			using (var game = ToForest())
+			{
+				var shown = new SortedSet<string>();
+				for (int i = 0; i < BackList().Count; i++)
+				{
+					foreach (AnimalBase animal in R.animals.animals)
+					{
+						if (game.Find(animal.Name) != null)
+							shown.Add(animal.Name);
+					}
+					game.Do("tap next", "wait 2");
+				}
+
+				var offered = new SortedSet<string>();
+				foreach (AnimalBase.AreaENum area in System.Enum.GetValues(typeof(AnimalBase.AreaENum)))
+				{
+					foreach (AnimalBase animal in R.animals.GetAllAnimalsInArea(area))
+						offered.Add(animal.Name);
+				}
+				Assert.Equal(offered, shown);
+			}
+		}
+
 		[Theory]
 		[InlineData("tap prev", "xmas_playground_2", "Playground")]
 		[InlineData("tap next", "farm_1", "Farm")]
