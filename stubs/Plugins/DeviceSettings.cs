@@ -1,6 +1,7 @@
 // Stand-in for the Android device's own answers (locale, memory, package): settings the host and tests set; the Java stand-ins read them at call time.
 using System;
 using System.Globalization;
+using UnityEngine;
 
 namespace Stubs
 {
@@ -21,6 +22,7 @@ namespace Stubs
 
 		static DeviceSettings()
 		{
+			Host.DeviceLanguage = () => Language;
 			Reset();
 		}
 

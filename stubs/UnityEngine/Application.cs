@@ -57,12 +57,13 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability =>
 			NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
 
-		// The device language, from this machine's culture (English when none is set).
+		// The device language, from the host's device or else this machine's culture (English when none is set).
 		public static SystemLanguage systemLanguage
 		{
 			get
 			{
-				CultureInfo c = CultureInfo.CurrentUICulture;
+				string code = Host.DeviceLanguage?.Invoke();
+				CultureInfo c = code == null ? CultureInfo.CurrentUICulture : new CultureInfo(code);
 				if (c.Equals(CultureInfo.InvariantCulture)) return SystemLanguage.English;
 				while (!c.IsNeutralCulture && !c.Parent.Equals(CultureInfo.InvariantCulture)) c = c.Parent;
 				string english = c.EnglishName.Split(' ')[0];

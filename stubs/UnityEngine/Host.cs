@@ -25,6 +25,9 @@ namespace UnityEngine
 		// Raised at the start of each frame, after the input state is set and before any Start/Update.
 		public static event Action BeforeUpdate;
 
+		// The device's language code, which Application.systemLanguage follows; unset, this machine's culture.
+		public static Func<string> DeviceLanguage { get; set; }
+
 		public static bool QuitRequested { get; internal set; }
 		public static int FrameCount => Time.frameCount;
 

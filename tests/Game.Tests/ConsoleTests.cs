@@ -36,6 +36,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheDeviceAndTheEngineReportOneLanguage()
+		{
+			using (var game = new GameRun(() => Stubs.DeviceSettings.Language = "ru"))
+			{
+				game.Do("wait 2", "key BackQuote");
+				Type(game, "sl");
+				Type(game, "lng");
+				Assert.Contains("[Console] System language is ru", DebugConsole.lines);
+				Assert.Contains("[Console] System language is Russian", DebugConsole.lines);
+			}
+		}
+
+		[Fact]
 		public void ResetDataWipesTheSavedLanguage()
 		{
 			using (var first = new GameRun(() => Stubs.DeviceSettings.Language = "es"))
