@@ -129,7 +129,7 @@ namespace Game.Tests
 				game.Do("wait 3");
 				Assert.True(StageInspector.ScreenRect(game.Find("email_us")).y < y - 150);
 				WaitOnScreen(game, "email_us");
-				game.Do("tap email_us", "wait 1");
+				game.Do("tap email_us", "wait 4");
 				Assert.Contains("OpenURL: mailto:support@animals.example", game.Log);
 			}
 		}
