@@ -302,10 +302,12 @@ public class ABC : GameSceneBase
     bool result = false;
     string name = ab.Name.Localize();
     string typeName = string.Empty;
-    // For a name with a space, the length test uses only the second word, while the game itself
-    // uses the last word.
+    // For a name with a space, the length test uses the last word, which the game shuffles.
     if (name.Contains(" "))
-      typeName = name.Split(' ')[1];
+    {
+      string[] words = name.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
+      typeName = words[words.Length - 1];
+    }
     else
       typeName = name;
     if (typeName.Length <= _maxCountLetters)
@@ -411,13 +413,16 @@ public class ABC : GameSceneBase
         addendStrLetterGap = (longestStrScreenSize - GetLetterStringScreenSize((float)str.Length, minVal, gapPercent.x)) / 2.0f;
       List<MovieClip> targetList = new List<MovieClip>();
       // Which list a row fills depends on its position: with isActiveLetters every row becomes the
-      // active cards; otherwise every row but the last becomes the static extra letters and the
-      // last row becomes the placeholders. A later row replaces the list that an earlier row
-      // assigned.
+      // active cards; otherwise every row but the last joins the static extra letters and the
+      // last row becomes the placeholders.
       if (isActiveLetters)
         _activeLetters = targetList;
       else if (currStrIndex < strArray.Length - 1)
+      {
+        if (currStrIndex > 0)
+          targetList = _lstAdditionalLetter;
         _lstAdditionalLetter = targetList;
+      }
       else
         _placeHolderLetters = targetList;
       for (int index = 0; index < str.Length; ++index)

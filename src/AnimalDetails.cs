@@ -642,8 +642,9 @@ public class AnimalDetails: MyMonoBeh
     {
         R.appManager.LogLocation("Forest");
         // Listeners are stripped from the whole display tree before the scene changes, so no
-        // handler runs on this object mid-load.
-        ClearListeners(_stage);
+        // handler runs on this object mid-load. Without an animal no stage was taken.
+        if (_stage != null)
+            ClearListeners(_stage);
         // On low quality the transition goes through the loading screen; otherwise the forest
         // scene loads directly with the touch blocker skipped.
         if (Helpers.GetQuality() == "Low")

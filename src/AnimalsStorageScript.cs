@@ -235,7 +235,7 @@ public class AnimalBase : MonoBehaviour
 
 					movieClipCrumb.RemoveChildByName("crumbs");
 					movieClipCrumb.addChild(movie);
-					movieClipCrumb.setChildIndex(movie, picture.numChildren - 1);
+					movieClipCrumb.setChildIndex(movie, movieClipCrumb.numChildren - 1);
 					// A script on frame 15 sends the crumbs back to frame 1, so they repeat while
 					// the eat state plays.
 					movie.addFrameScript(15, PlayCrumb);
@@ -326,7 +326,7 @@ public class AnimalBase : MonoBehaviour
 			}
 			else
 			{
-				Play(_currentState, _countOfLooping);
+				Play(_currentState, _countOfLooping, _callBack);
 			}
 		}
 		else

@@ -26,6 +26,7 @@ public class BaseParentsScene : MonoBehaviour
 	protected float _topYOffset;
 	protected float _bottomYOffset;
 	private int cellCounter = 0;
+	private MovieClip _bg;
 	
 	protected virtual void Start()
 	{
@@ -112,6 +113,7 @@ public class BaseParentsScene : MonoBehaviour
 			// scene.
 			RegisterForUnload("Flash/Forest/backs with bush.swf");
 			_stage.addChild(bg);
+			_bg = bg;
 			
 			Ext.SetPositionOnScreen(bg, 0f, 0f);
 			Ext.SetScale(bg, R.scale, true);
@@ -342,13 +344,15 @@ public class BaseParentsScene : MonoBehaviour
 	// Перезапускаем сцену, например, после продажи
 	protected virtual void Restart()
 	{
-		// Both layers are removed before Start runs again, otherwise the old title bar and banner
-		// would stay on the stage under the new ones.
+		// Both layers and the background are removed before Start runs again, otherwise the old
+		// title bar and banner would stay on the stage under the new ones.
+		_stage.removeChild(_bg);
 		_stage.removeChild(_mainLayer);
 		_mainLayer = null;
 		
 		_stage.removeChild(_uiLayer);
 		_uiLayer = null;
+		_advertWrapper = null;
 		
 		// Start is called again by hand, so the layers and buttons are rebuilt for the new
 		// purchase state; cellCounter is reset there, so grid cells start from zero again.

@@ -79,6 +79,7 @@ public class Bubble : MovieClip
         mcForTargetLayer.SetPositionOnScreen(hintx, hinty);
         hintx = mcForTargetLayer.x;
         hinty = mcForTargetLayer.y;
+        targetLayer.removeChild(mcForTargetLayer);
         mcForTargetLayer = null;
 
         this.addChild(main);
@@ -200,7 +201,7 @@ public class Bubble : MovieClip
     }
     /// <summary>
     /// The tap animation returns to "pulse" through Circle at "end"; while held, releasing or
-    /// leaving plays "untap".
+    /// leaving plays "untap", which also ends there.
     /// </summary>
     public void OnMouseDown(CEvent e)
     {
@@ -226,6 +227,7 @@ public class Bubble : MovieClip
     private void OnMouseLeave(CEvent e)
     {
         Utils.instance.MovieClips.ClearAllMcFrameScripts(_mainAnim);
+        _mainAnim.addFrameScript("end", Circle);
         _mainAnim.removeEventListener(MouseEvent.MOUSE_UP, OnMouseUp);
         _mainAnim.removeEventListener(MouseEvent.MOUSE_LEAVE, OnMouseLeave);
         _mainAnim.gotoAndPlay("untap");

@@ -820,7 +820,10 @@ public class ColoringDo : GameSceneBase
     /// </summary>
     void ClearAll(CEvent e)
     {
+        Destroy(_go.GetComponent<MeshFilter>().mesh);
+        Destroy(_go.renderer.material);
         Destroy(_go);
+        Destroy(_tex);
         _tex = null;
 
         string currentPath = Application.persistentDataPath;

@@ -147,7 +147,7 @@ public class ColoringPreview : GameWithAnimalSelect
 		string path = GetScreenshotPath(animalName);
 		if(path != null)
 		{
-			string[] files = Directory.GetFiles(path);
+			string[] files = Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileName(path));
 			
 			if(files.Length > 0)
 			{

@@ -57,6 +57,9 @@ public class Extend : BaseParentsScene
 
         #region content filling
 
+        // With no cards there is nothing to scroll.
+        _minY = 0;
+        _maxY = 0;
         if (Purchases.items != null && Purchases.items.Count > 0)
         {
             float offsetY = 0;
@@ -95,10 +98,8 @@ public class Extend : BaseParentsScene
 
                 item.y = _topYOffset + offsetY + (item.height * item.scaleY) / 2f;
                 
-                // _maxY is fixed from the item at the second-to-last index of Purchases.items,
-                // counted before "unlock" entries are skipped, so an "unlock" entry in that slot
-                // leaves _maxY null and the first scroll throws on .Value.
-                if (!_maxY.HasValue && Purchases.items.IndexOf(purchase) == Purchases.items.Count - 2)
+                // _maxY is fixed from the last card, which lies in the lowest row.
+                if (Purchases.items.IndexOf(purchase) == Purchases.items.FindLastIndex(p => !p.name.Contains("unlock")))
                 {                   
                     if (Purchases.IsFullVersion())
                     {
@@ -119,14 +120,14 @@ public class Extend : BaseParentsScene
                     }
                 }
                                
-                // Column comes from the index in the full list, skipped entries included: even
-                // indexes sit at a quarter of the width, odd ones at three quarters. With a width
-                // of 800, x is 200 or 600.
-                item.x = (_uiLayer.width / R.scale) / 2f + (Purchases.items.IndexOf(purchase) % 2 == 0 ? -1 : 1) * ((_uiLayer.width / R.scale) / 4f);
+                // Column comes from the card's index, skipped entries left out: even indexes sit
+                // at a quarter of the width, odd ones at three quarters. With a width of 800, x is
+                // 200 or 600.
+                item.x = (_uiLayer.width / R.scale) / 2f + ((_lstItems.Count - 1) % 2 == 0 ? -1 : 1) * ((_uiLayer.width / R.scale) / 4f);
 
                 // The row only advances after an odd index, so each pair of cards shares one y;
                 // item.y is set before this, so both cards of a row get the same offsetY.
-                if ((Purchases.items.IndexOf(purchase) % 2) == 1)
+                if (((_lstItems.Count - 1) % 2) == 1)
                 {
                     offsetY += Mathf.Floor(item.height * item.scaleY);
                 }

@@ -79,9 +79,9 @@ public class FontManager  {
     }
 
     /// <summary>
-    /// An exact match on bold, color, italic and size wins. Otherwise the nearest size wins, e.g. a
-    /// request for 20 among 18 and 24 picks 18, and ties keep the first seen. An unknown font
-    /// searches all fonts. The searched set must hold at least one format.
+    /// An exact match on bold, color, italic and size wins. Otherwise a copy of the nearest size
+    /// wins, e.g. a request for 20 among 18 and 24 picks 18, and ties keep the first seen. An
+    /// unknown font searches all fonts. The searched set must hold at least one format.
     /// </summary>
     public pumpkin.text.TextFormat Find(pumpkin.text.TextFormat tf)
     {
@@ -128,7 +128,12 @@ public class FontManager  {
         }
         if (res == null)
         {
-            res = t;
+            // The nearest format is copied, so the request's color does not change the stored one.
+            res = new TextFormat();
+            res.font = t.font;
+            res.size = t.size;
+            res.bold = t.bold;
+            res.italic = t.italic;
             res.align = tf.align;
         }
         res.color = c;

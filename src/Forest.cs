@@ -1212,10 +1212,9 @@ public class Forest : MyMonoBeh
                 _uiLayer.AddMovieClip(b);
                 float sizeX = b.GetSizeOnScreen().x;
                 b.SetScale(R.interScreenScale, true);
-                // The pages are centred as a row: N buttons at the final scale plus gaps of the
-                // pre-scale width. Because of operator precedence the last term is sizeX * N - 1,
-                // not sizeX * (N - 1).
-                float startPointX = (Screen.width - ((b.GetSizeOnScreen().x * _mainBacks.Count) + (sizeX * _mainBacks.Count - 1))) / 2f;
+                // The pages are centred as a row: N buttons at the final scale plus N - 1 gaps of
+                // the pre-scale width.
+                float startPointX = (Screen.width - ((b.GetSizeOnScreen().x * _mainBacks.Count) + (sizeX * (_mainBacks.Count - 1)))) / 2f;
                 // Each button is placed at the centre of slot i; with sizeX = 20, a final width of
                 // 30 and i = 0, s = start + 50 - 15 - 20 = start + 15.
                 float s = startPointX + ((i + 1) * (sizeX + b.GetSizeOnScreen().x)) - b.GetSizeOnScreen().x / 2f - sizeX;
@@ -1273,10 +1272,12 @@ public class Forest : MyMonoBeh
 
         string sceneName = GetSceneName(GetRealSceneIndex(sceneIndex));
 
-        // IndexOf returns -1 when the active scene is not a main back, such as a bubble scene
-        // without a trailing number, and indexing with -1 throws.
-        MovieClip tap = _lstPageBtns[_mainBacks.IndexOf(sceneName)];
-        tap.gotoAndStop("tap");
+        // A scene that is not a main back, such as a bubble scene without a trailing number, has
+        // no page button, so none is lit.
+        int pageIndex = _mainBacks.IndexOf(sceneName);
+        MovieClip tap = pageIndex < 0 ? null : _lstPageBtns[pageIndex];
+        if (tap != null)
+            tap.gotoAndStop("tap");
 
         //дизейблим остальные кнопки
         foreach (MovieClip pb in _lstPageBtns)
@@ -1478,7 +1479,8 @@ public class Forest : MyMonoBeh
         _isMouseMove = false;
 
         //чтобы не листало фон при бомбическом свайпе с сохранением позиционной заторможенности
-        if (_movingSpeed < 400)
+        // A flick released before Update has added its move to the sum is no swipe yet.
+        if (_movingSpeed < 400 || _swipeSum == 0)
         {
             //свайп закончен не у края экрана, либо свайпа не было
             if ((_lastMouseMoveX < _baseWidthOfBacks[GetSceneName(_activeScene)] - 10f && _lastMouseMoveX > 1) || _swipeSum == 0)
@@ -2083,11 +2085,11 @@ public class Forest : MyMonoBeh
     protected virtual void StartGame(CEvent e)
     {
         R.currentLocationName = GetSceneName(_activeScene);
-        R.soundManager.StopAndDestroyAll();
         if (_isBackMove)
         {
             return;
         }
+        R.soundManager.StopAndDestroyAll();
 
         MovieClip child;
         child = e.currentTarget as MovieClip;

@@ -920,7 +920,8 @@ public class GameSceneBase : MonoBehaviour
     /// <param name="args"></param>
     protected virtual void OnHardBackClicked(object sender, HardBackClickedEventArgs args)
     {
-        if (_isGamePaused)
+        // The pause menu is open while the pause button is hidden; the help tip pauses without it.
+        if (_isGamePaused && !_pauseMc.visible)
         {
             OnPlayclick(null);
         }

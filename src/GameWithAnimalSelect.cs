@@ -462,7 +462,7 @@ public class GameWithAnimalSelect : MonoBehaviour
                 // together.
                 go.transform.position = new Vector3(go.transform.position.x + _swipeSum, go.transform.position.y, go.transform.position.z);
             }
-            _swipeSum = 1e-05f;
+            _swipeSum = 0f;
         }
     }
 

@@ -8,8 +8,6 @@ public class GetAllSymbolFromLocale : MonoBehaviour {
     private string res = string.Empty;
 	// Use this for initialization
 	void Start () {
-        // Wipes all saved PlayerPrefs on the device, including stored settings.
-        PlayerPrefs.DeleteAll();
         foreach (string curKey in Localization.activeLanguage.strings.Keys)
         {
             Localization.LocalString value = Localization.activeLanguage.strings[curKey];

@@ -333,6 +333,9 @@ public class Homes : GameSceneBase
 				}
 				if(ab == null) return;
 				_activeMc = ab.picture;
+				// The start is kept for placed animals too, so their release puts them back in place.
+				_xStartAnimal = _activeMc.x;
+				_yStartAnimal = _activeMc.y;
                 R.soundManager.AddAndPlay(_selectSoundKey.Localize());
                 ResizeAnimal(ab, true);
                 ab.Play(ab.states.Tap);
@@ -348,8 +351,6 @@ public class Homes : GameSceneBase
                 // Moved to the top of the layer so the dragged animal draws above habitats and
                 // other animals.
                 _gameLayer.setChildIndex(_activeMc, _gameLayer.numChildren - 1);
-				_xStartAnimal = _activeMc.x;
-				_yStartAnimal = _activeMc.y;
 
 				// Stores the offset between the press point and the clip centre so the animal does
 				// not jump under the finger while moving.
@@ -411,11 +412,11 @@ public class Homes : GameSceneBase
 		
 		private void OnAnimalMouseUp(CEvent e)
 		{
-			if(!_isGameStarted || _isGamePaused) return;
-
             // Drag state and arrows are reset before the paused check below can skip the rest.
             _isAnimalDown = false;
             DestroyArrows();
+
+			if(!_isGameStarted || _isGamePaused) return;
 
             // Several layers forward the same release; after the first one handles it _activeMc is
             // null and the rest return here.

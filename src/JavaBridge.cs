@@ -118,9 +118,8 @@ public class JavaBridge
 		ClassType t = unknowClass.GetType();
 		if( t != null )
 		{
-			// GetMethod by name alone throws AmbiguousMatchException on overloads, and that
-			// happens outside the try.
-			MethodInfo info = t.GetMethod( memberName );
+			// Overloads are told apart by their number of parameters.
+			MethodInfo info = Array.Find( t.GetMethods(), m => m.Name == memberName && m.GetParameters().Length == ( param == null ? 0 : param.Length ) );
 			if( info != null )
 			{
 				try
@@ -146,11 +145,9 @@ public class JavaBridge
 	{
 		try
 		{
-			char[] delimiterChars = {'.'};
-
 			// Each dotted segment is applied to the result of the previous one; e.g. "a.B.C()"
-			// reads B on object "a", then calls C on it.
-			string[] subs = name.Split( delimiterChars );
+			// reads B on object "a", then calls C on it. A dot before a digit is a decimal point.
+			string[] subs = System.Text.RegularExpressions.Regex.Split( name, @"\.(?!\d)" );
 
 			for( int i = 0; i < subs.Length; i++ )
 				subs[i] = subs[i].Trim();

@@ -54,6 +54,7 @@ public class LoadingLevel : MyMonoBeh
 		MovieClipOverlayCameraBehaviour.overlayCameraName = "MainCameraLoading";
 		if (MovieClipOverlayCameraBehaviour.instance != null)
 		{
+			_stage = MovieClipOverlayCameraBehaviour.instance.stage;
 			_loading = Utils.instance.MovieClips.AddLoadingLayer(MovieClipOverlayCameraBehaviour.instance);
 			_loading.stopAll();
 			_loading.gotoAndStop("fade out");

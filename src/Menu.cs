@@ -131,7 +131,7 @@ public class Menu : MonoBehaviour
         stage = cam.stage;
 
         back = new MovieClip("Flash/MainMenu/MainMenu.swf", AppManager.SeasonPrefix + "main");
-        RegisterForUnload("Flash/MainMenu/MainMenu.swf.swf");
+        RegisterForUnload("Flash/MainMenu/MainMenu.swf");
         back.SetScale(R.scale, false);
         back.mouseChildrenEnabled = true;
         this.stage.addChild(back);

@@ -69,11 +69,14 @@ public class MovieClipTransformer : MonoBehaviour
         {
             foreach (var key in _buffer.Keys)
             {
-                // Buffered lists merge only under keys not already present, so a buffered list for
-                // a running key is dropped.
+                // A buffered list for a running key joins the end of that key's list.
                 if (!_transforms.ContainsKey(key))
                 {
                     _transforms.Add(key, _buffer[key]);
+                }
+                else
+                {
+                    _transforms[key].AddRange(_buffer[key]);
                 }
             }
             _buffer.Clear();

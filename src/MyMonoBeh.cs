@@ -6,14 +6,14 @@ public class MyMonoBeh : MonoBehaviour
     {}
 
     /// <summary>
-    /// Destroys every component on this object when it is itself destroyed.
+    /// Destroys every component on this object but its Transform when it is itself destroyed.
     /// </summary>
     void OnDestroy()
     {
         Component[] components = GetComponents<Component>();
         foreach (Component component in components)
         {
-            if (component != null)
+            if (component != null && !(component is Transform))
                 Destroy(component);
         }
     }

@@ -157,9 +157,9 @@ public class PuzzleDo : GameSceneBase
 					{
 						_activeAf = lstFragment;
 						_activeAf.z = _activeAf.go.transform.position.z;
-                        // Lifting the grabbed piece to 70 - count*5 puts it one step in front of
-                        // every loose piece, since those start at 70 - i*5 for i below count.
-                        _activeAf.go.transform.position = new Vector3(_activeAf.go.transform.position.x, _activeAf.go.transform.position.y, 70 - _fragmentCount * 5);
+                        // Lifting the grabbed piece one step in front of the first piece, which the
+                        // z sort keeps frontmost, puts it over every loose piece.
+                        _activeAf.go.transform.position = new Vector3(_activeAf.go.transform.position.x, _activeAf.go.transform.position.y, _lstFragments[0].go.transform.position.z - 5);
                         // Dividing by _scaleRange undoes the 0.95 shrink applied at creation, so a
                         // held piece shows at full size; the miss branch multiplies it back.
                         lstFragment.go.transform.localScale = new Vector3(lstFragment.go.transform.localScale.x / _scaleRange, lstFragment.go.transform.localScale.y / _scaleRange, lstFragment.go.transform.localScale.z);
@@ -659,13 +659,16 @@ public class PuzzleDo : GameSceneBase
 
 	private int CompareByZ(AnimalFragment x, AnimalFragment y)
 	{
-		// Never returns 0, so equal z values get no stable order; List.Sort may still call it with
-		// the same item on both sides.
+		// Equal z values, as an item compared with itself, give 0.
 		if (x.go.transform.position.z < y.go.transform.position.z)
 		{
 			return -1;
 		}
-		return 1;
+		if (x.go.transform.position.z > y.go.transform.position.z)
+		{
+			return 1;
+		}
+		return 0;
 	}
 
 	private void Drag(Vector2 epsilon)

@@ -550,14 +550,16 @@ public partial class Searching : GameSceneBase
 	}
 	
 	/// <summary>
-	/// Sorts by area in descending order. Equal sizes never return 0, so their order is not fixed.
+	/// Sorts by area in descending order. Equal sizes give 0.
 	/// </summary>
 	private int CompareMcByS(MovieClip x, MovieClip y)
 	{
 		if ((x.width * x.height) > (y.width * y.height))
 			return -1;
+		if ((x.width * x.height) < (y.width * y.height))
+			return 1;
 		
-		return 1;
+		return 0;
 	}
 	
 	private void IncreaseSOfObjects()
@@ -724,6 +726,10 @@ public partial class Searching : GameSceneBase
 	
 	private void MissionHidden()
 	{
+		// A card hides once, whether tapped or at the end of its grow; a hiding card takes no taps.
+		if (_mission == null || !_mission.mouseEnabled)
+			return;
+		_mission.mouseEnabled = false;
 		_isGamePaused = false;
 		
 		MCTransform.TransformCallBack postAction = null;

@@ -20,15 +20,14 @@ public class Test : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Builds a textured quad named paintPlane at the camera. Width comes from the texture height
-	/// and height from its width. Under ExecuteInEditMode, every Awake in the editor adds another
-	/// plane.
+	/// Builds a textured quad named paintPlane at the camera, as wide and high as the texture. Under
+	/// ExecuteInEditMode, every Awake in the editor adds another plane.
 	/// </summary>
 	void Awake()
 	{
 		Vector2 size = Vector2.zero;
-		size.x = _tex.height;
-		size.y = _tex.width;
+		size.x = _tex.width;
+		size.y = _tex.height;
 
 		Camera cam = MovieClipOverlayCameraBehaviour.instance.camera;
 		var go = new GameObject("paintPlane");

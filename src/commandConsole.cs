@@ -300,7 +300,7 @@ public class CommandConsoleControl
 	public void IndicatorStyle(string[] param)
 	{
 		// A value that fails to parse stays 0 and matches no case, so the style is left as is;
-		// parsed values are clamped to 1..4, and 4 also matches no case.
+		// parsed values are clamped to 1..4.
 		int value = 0;
 		if(int.TryParse(param[1], out value))
 			value = Mathf.Clamp(value, 1, 4);
@@ -315,6 +315,9 @@ public class CommandConsoleControl
 				break;
 			case 3:
 				Handheld.SetActivityIndicatorStyle(UnityEngine.AndroidActivityIndicatorStyle.Small);
+				break;
+			case 4:
+				Handheld.SetActivityIndicatorStyle(UnityEngine.AndroidActivityIndicatorStyle.InversedSmall);
 				break;
 		}
 

@@ -87,11 +87,10 @@ namespace ZenmeNix
 			Vector2 screenSize = Vector2.zero;
 			using(AndroidJavaClass cls_UnityPlayer = new AndroidJavaClass("ru.zenmenix.DeviceTools"))
 			{
-				// The returned Java object is not disposed, so its local reference is kept until
-				// garbage collection.
 				AndroidJavaObject obj = cls_UnityPlayer.CallStatic<AndroidJavaObject>("getScreenSize");
 				screenSize.x = obj.Get<int>("x");
 				screenSize.y = obj.Get<int>("y");
+				obj.Dispose();
 			}
 			
 			return screenSize;
@@ -112,6 +111,7 @@ namespace ZenmeNix
 				memoryInfo.maxSize = obj.Get<float>("maxSize");
 				memoryInfo.maxSize = obj.Get<float>("maxSize");
 				memoryInfo.memoryClass = obj.Get<int>("memoryClass");
+				obj.Dispose();
 			}
 			
 			return memoryInfo;

@@ -29,20 +29,18 @@ namespace ZenmeNix
         {
             // Reads as off until StartSession has created gua.
             get { return gua != null ? !gua.analyticsDisabled : false; }
-            // Before StartSession the value is dropped and not saved, because gua is still null.
+            // Before StartSession the value is only saved; StartSession reads it back.
             set
             {
                 // 设置gua的状态
                 if (gua != null)
                 {
-                    // Only the in-memory flag changes here; the saved key is written below but
-                    // StartSession does not read it back.
                     gua.analyticsDisabled = !value;
-
-                    // 将结果保存到本地
-                    PlayerPrefs.SetInt(guaActivePrefKey, value ? 1 : 0);
-                    PlayerPrefs.Save();
                 }
+
+                // 将结果保存到本地
+                PlayerPrefs.SetInt(guaActivePrefKey, value ? 1 : 0);
+                PlayerPrefs.Save();
             }
         }
         /// <summary>
@@ -73,6 +71,7 @@ namespace ZenmeNix
             // nothing is sent.
             gua = GoogleUniversalAnalytics.Instance;
             gua.initialize(instance, trackingId, clientId, appName, appVersion, useHTTPS, string.Empty);
+            gua.analyticsDisabled = PlayerPrefs.GetInt(guaActivePrefKey, 1) == 0;
 
             // This initial screen view and the system details go out only while reporting is on.
             if (GoogleAnalyticsPlugin.Active)

@@ -74,5 +74,54 @@ namespace Game.Tests
 				Assert.NotNull(game.Find("Cow"));
 			}
 		}
+
+		[Fact]
+		public void BackLeavesACardOpenedWithoutAnAnimal()
+		{
+			using (var game = new GameRun(scene: "AnimalDetails"))
+			{
+				game.Do("key Escape", "wait 5");
+
+				Assert.DoesNotContain("Error:", game.Log);
+				Assert.Equal("Forest", R.currentLevel);
+			}
+		}
+
+		[Fact]
+		public void AnAnimalPlayedInALoopCallsBackOnceAfterItsLastPass()
+		{
+			using (var game = new GameRun())
+			{
+				game.Do("wait 2");
+				AnimalBase cow = R.animals.GetAnimalByName("Cow");
+				MovieClipOverlayCameraBehaviour.instance.stage.addChild(cow.GetMovieClip());
+				int calls = 0;
+				cow.Play(cow.states.Tap, 2, () => calls++);
+				game.Do("wait 5");
+
+				Assert.Equal(1, calls);
+			}
+		}
+
+		// The card's dish and table move through the transformer; a move that an ending one adds
+		// under its own key still runs.
+		[Fact]
+		public void AMoveAddedUnderItsKeyByAnEndingMoveStillRuns()
+		{
+			using (var game = new GameRun())
+			{
+				MovieClipTransformer transformer = Utils.instance.MovieClips.movieClipTransformer;
+				MovieClip clip = Utils.instance.MovieClips.CreateEmpty();
+				MCTransform up = new MCTransform(clip, MCTransform.MCTransformType.CoordY, 0.1f);
+				up.AddTarget(50);
+				MCTransform right = new MCTransform(clip, MCTransform.MCTransformType.CoordX, 0.1f, MCTransform.IntervalType.Timer, () => transformer.AddTransform("dish", up));
+				right.AddTarget(100);
+				transformer.AddTransform("dish", right);
+				for (int i = 0; i < 10; i++)
+					transformer.Do(0.05f);
+
+				Assert.Equal(new Vector2(100, 50), new Vector2(clip.x, clip.y));
+			}
+		}
 	}
 }

@@ -98,6 +98,40 @@ namespace Game.Tests
 			}
 		}
 
+		// A text field whose color and size match no stored format gets a copy of the nearest one in
+		// its own color; the stored format keeps its color for the fields that match it exactly.
+		[Fact]
+		public void ATextInAnotherColorLeavesTheStoredFontFormatAsItWas()
+		{
+			using (var game = new GameRun())
+			{
+				game.Do("wait 6");
+				TextFormat stored = FontManager.Instance.fontsAndFormates[((TextField)((MovieClip)game.Find("parents_button")).getChildByName<MovieClip>("txt").getChildByName("txt")).textFormat.font][0];
+				Color color = stored.color;
+				TextFormat request = new TextFormat { font = stored.font, size = stored.size + 0.1f, bold = stored.bold, italic = stored.italic, color = new Color(0.3f, 0.6f, 0.9f) };
+
+				Assert.Equal(request.color, FontManager.Instance.Find(request).color);
+				Assert.Equal(color, stored.color);
+			}
+		}
+
+		// The developers' symbol logger lists the language's letters and leaves the saved data.
+		[Fact]
+		public void LoggingTheLanguagesLettersKeepsTheSavedSettings()
+		{
+			using (var game = new GameRun(() => DeviceSettings.Language = "en"))
+			{
+				game.Do("wait 2");
+				R.settings.SetBoolean("Ribbons/ABC", true);
+				R.settings.Save();
+				new GameObject("symbols").AddComponent<GetAllSymbolFromLocale>();
+				game.Do("wait 0.1");
+
+				Assert.Contains(game.Log.Split('\n'), line => System.Linq.Enumerable.All("For parents", line.Contains));
+				Assert.True(R.settings.GetBoolean("Ribbons/ABC", false));
+			}
+		}
+
 		[Fact]
 		public void EscapeAsksToQuitAndOnlyYesQuits()
 		{

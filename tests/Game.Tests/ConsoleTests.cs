@@ -78,6 +78,7 @@ namespace Game.Tests
 		{
 			public string Name { get; set; }
 			public Point Next { get; set; }
+			public float Size { get; set; }
 			public int Add(int a, int b) { return a + b; }
 		}
 
@@ -92,6 +93,8 @@ namespace Game.Tests
 			Assert.Equal(5, bridge.Invoke<int>("root.Next.Add(2, 3)"));
 			bridge.Invoke<string>("root.Next.Name = changed");
 			Assert.Equal("changed", root.Next.Name);
+			bridge.Invoke<float>("root.Next.Size = 1.5");
+			Assert.Equal(1.5f, root.Next.Size);
 			Assert.Null(bridge.Invoke<object>("missing.Name"));
 		}
 	}

@@ -52,6 +52,8 @@ namespace Game.Tests
 				Assert.Equal(form, TheForest().GetType());
 				Assert.Null(GameObject.Find("MainCameraLoading"));
 				Assert.Equal("wood_1", ActiveScene(game));
+				if (form == typeof(Forest))
+					Assert.Null(game.Find("animal_Wolf"));
 				Assert.NotNull(game.Find("home"));
 				Assert.NotNull(game.Find("tips"));
 
@@ -129,6 +131,25 @@ namespace Game.Tests
 				MovieClip back = (MovieClip)game.Find(scene);
 				MovieClip namePlate = ((MovieClip)back.parent).getChildAt<MovieClip>(1);
 				Assert.Equal(plate, namePlate.getChildByName<TextField>("txt").text);
+			}
+		}
+
+		// A flick whose move and release come in one frame, before the forest's Update has counted the
+		// move, leaves the forest in place; the next drag turns the page.
+		[Fact]
+		public void AFlickReleasedInTheFrameOfItsMoveLeavesTheForestInPlace()
+		{
+			using (var game = ToForest())
+			{
+				game.Do("press 900 300");
+				Host.SetMouse(100, Screen.height - 300);
+				Host.SetMouseButton(false);
+				game.Do("wait 2");
+
+				Assert.DoesNotContain("Error:", game.Log);
+				Assert.Equal("wood_1", ActiveScene(game));
+				game.Do("drag wood_1 100 384", "wait 2");
+				Assert.Equal("farm_1", ActiveScene(game));
 			}
 		}
 

@@ -153,6 +153,27 @@ namespace Game.Tests
 			}
 		}
 
+		// The help tip pauses without the pause menu: back opens the menu over it, back again closes
+		// the menu, and the game plays on once the tip is closed.
+		[Fact]
+		public void BackWithTheHelpTipOpenOpensThePauseMenuAndBackAgainClosesIt()
+		{
+			using (var game = new GameRun(scene: "Memory"))
+			{
+				game.Do("wait 5", "tap tips", "wait 2", "key Escape", "wait 1");
+				Assert.DoesNotContain("Error:", game.Log);
+				Assert.Null(game.Find("pause"));
+				Assert.NotNull(game.Find("play"));
+
+				game.Do("key Escape", "wait 1");
+				Assert.NotNull(game.Find("pause"));
+				Assert.NotNull(game.Find("helpMc"));
+				game.Do("tap 960 700", "wait 1.5");
+				Assert.Null(game.Find("helpMc"));
+				Assert.False(MiniGame.Field<bool>(Scene(), "_isGamePaused"));
+			}
+		}
+
 		[Fact]
 		public void ANotBoughtGameGoesToTheStoreListAfterItsFirstWinAndIsMarkedTried()
 		{

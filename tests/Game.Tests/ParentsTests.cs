@@ -197,6 +197,40 @@ namespace Game.Tests
 			}
 		}
 
+		// The full game's entry, which has no card, first, second, second to last, or alone. Each
+		// card keeps its own place in two columns, and a drag scrolls the last one clear of the
+		// advert.
+		[Theory]
+		[InlineData("first")]
+		[InlineData("second")]
+		[InlineData("secondToLast")]
+		[InlineData("alone")]
+		public void AnyStoreListKeepsItsCardsApartAndScrollsToTheLast(string fullGameAt)
+		{
+			using (var game = new GameRun(() => DeviceSettings.Language = "en", scene: "Extend"))
+			{
+				var items = Purchases.items;
+				Purchases.PurchaseItem full = items.Find(i => i.name == Purchases.FULL_GAME);
+				items.Remove(full);
+				if (fullGameAt == "alone")
+					items.Clear();
+				items.Insert(fullGameAt == "first" || fullGameAt == "alone" ? 0 : fullGameAt == "second" ? 1 : items.Count - 1, full);
+				Application.LoadLevel("Extend");
+				game.Do("wait 2");
+
+				var cards = items.FindAll(i => i != full).ConvertAll(i => StageInspector.ScreenRect(game.Find(i.name)));
+				Assert.Equal(cards.Count, new System.Collections.Generic.HashSet<Vector2>(cards.ConvertAll(r => r.position)).Count);
+				Assert.True(new System.Collections.Generic.HashSet<float>(cards.ConvertAll(r => r.x)).Count <= 2);
+				ScrollToEnd(game);
+				Assert.DoesNotContain("Error:", game.Log);
+				if (cards.Count > 0)
+				{
+					float advertTop = MiniGame.Field<float>(game.Component<Extend>("MainCamera"), "_bottomYOffset") * R.scale;
+					Assert.InRange(StageInspector.ScreenRect(game.Find(items.FindLast(i => i != full).name)).yMax, 0f, advertTop);
+				}
+			}
+		}
+
 		// Every card but the full game's in its own place, two columns, two cards a row.
 		static void AssertCardsInTwoColumns(GameRun game)
 		{

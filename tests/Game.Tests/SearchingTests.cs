@@ -56,6 +56,34 @@ namespace Game.Tests
 			}
 		}
 
+		// A tap on the task card in the last moment of its grow sends it up once, to one small card.
+		[Fact]
+		public void TheTaskCardTappedBeforeItsGrowEndsMakesOneSmallCard()
+		{
+			using (var game = new GameRun(scene: "Searching"))
+			{
+				Searching searching = game.Component<Searching>("MainCamera");
+				for (int i = 0; i < 40 && Field<MovieClip>(searching, "_mission") == null; i++)
+					game.Do("wait 0.1");
+				MovieClip card = Field<MovieClip>(searching, "_mission");
+				game.Do("wait 1");
+				for (int i = 0; i < 600 && card.scaleX <= 0.51f; i++)
+					Host.Step();
+				game.Do("tap " + MiniGame.Centre(card), "wait 8");
+
+				Layer layer = Field<Layer>(searching, "_gameLayer");
+				int small = 0;
+				for (int i = 0; i < layer.numChildren; i++)
+				{
+					MovieClip child = layer.getChildAt(i) as MovieClip;
+					if (child != null && child.getSymbolName() == "mission_small")
+						small++;
+				}
+				Assert.Equal(1, small);
+				Assert.DoesNotContain("Error:", game.Log);
+			}
+		}
+
 		[Fact]
 		public void FromTheFourthBoughtRoundAFoundObjectIsReplacedAndTheNextOneNamed()
 		{
