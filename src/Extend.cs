@@ -64,6 +64,7 @@ public class Extend : BaseParentsScene
         {
             float offsetY = 0;
             float? itemWidth = null;
+            int lastCard = Purchases.items.FindLastIndex(p => !p.name.Contains("unlock"));
 
             foreach (Purchases.PurchaseItem purchase in Purchases.items)
             {
@@ -99,7 +100,7 @@ public class Extend : BaseParentsScene
                 item.y = _topYOffset + offsetY + (item.height * item.scaleY) / 2f;
                 
                 // _maxY is fixed from the last card, which lies in the lowest row.
-                if (Purchases.items.IndexOf(purchase) == Purchases.items.FindLastIndex(p => !p.name.Contains("unlock")))
+                if (Purchases.items.IndexOf(purchase) == lastCard)
                 {                   
                     if (Purchases.IsFullVersion())
                     {

@@ -150,10 +150,11 @@ using pumpkin.events;
 				_currentState = _states[_states.IndexOf(_currentState) + 1];
 				_helpingObject = _currentState.helpingObject;
 
-				if (_helpingObject != null)
+				if (_helpingObject != null) {
 					_targetLayer.addChild(_helpingObject);
-				if (_helpingObject != null && _currentState.hoScale != null)
-					Ext.SetScale(_helpingObject, (float)_currentState.hoScale);
+					if (_currentState.hoScale != null)
+						Ext.SetScale(_helpingObject, (float)_currentState.hoScale);
+				}
 
 				this.Start();
 
